@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using PelteTo.DAL.Tables;
+using PelteTo.Models;
+using SQLite;
+using Xamarin.Forms;
+
+
+namespace PelteTo.DAL.SQLlite
+{
+    public class DataAccess
+    {
+        private SQLiteConnection dbConn;
+
+        /// <summary>
+        /// CreateTable only creates tables that are missing, so running this on every start keeps
+        /// existing rows.
+        /// </summary>
+        public DataAccess()
+        {
+            dbConn = DependencyService.Get<IDbHelper>().GetConnection();
+            dbConn.CreateTable<MenuList>();
+            dbConn.CreateTable<TimeDetails>();
+            dbConn.CreateTable<UserData>();
+            dbConn.CreateTable<HeaderList>();
+            dbConn.CreateTable<NotificationPermission>();
+        }
+
+        /// <summary>
+        /// Upsert for a single-row table. Update matches by primary key, so menus must carry the Id
+        /// of the stored row; a new object with Id 0 updates nothing and returns 0.
+        /// </summary>
+        public int SaveMenu(MenuList menus)
+        {
+            var existingRecord = GetAllMenus();
+
+            if (existingRecord != null && existingRecord.Count > 0)
+            {
+                return dbConn.Update(menus);
+            }
+            else
+            {
+                return dbConn.Insert(menus);
+            }
+        }
+
+        public List<MenuList> GetAllMenus()
+        {
+            return dbConn.Query<MenuList>($"Select * From [MenuList]");
+        }
+
+        public List<UserData> RetrieveUserDetails()
+        {
+            return dbConn.Query<UserData>($"Select * From [UserData]");
+        }
+
+        public int SaveTimeStamp(TimeDetails timeStamp)
+        {
+            var existingRecord = GetTime();
+
+            if (existingRecord != null && existingRecord.Count > 0)
+            {
+                return dbConn.Update(timeStamp);
+            }
+            else
+            {
+                return dbConn.Insert(timeStamp);
+            }
+        }
+
+        public List<TimeDetails> GetTime()
+        {
+            return dbConn.Query<TimeDetails>($"Select * From [TimeDetails]");
+        }
+
+        /// <summary>
+        /// Same single-row pattern: the user passed in must have the stored row's primary key for
+        /// Update to change anything.
+        /// </summary>
+        public void SaveUserDetails(UserData user)
+        {
+            var users = RetrieveUserDetails();
+            if (users != null && users.Count > 0)
+            {
+                dbConn.Update(user);
+            }
+            else
+            {
+                dbConn.Insert(user);
+            }
+        }
+
+        public void DeleteUserDetails()
+        {
+            var users = RetrieveUserDetails();
+            if (users != null && users.Count > 0)
+            {
+                dbConn.Delete(users[0]);
+            }
+        }
+
+        /// <summary>
+        /// A fresh NotificationPermission has Id 0, so once a row exists this Update matches no row
+        /// and the stored flag stays as it was.
+        /// </summary>
+        public void SaveNotificationPermission(NotificationPermission isAllowed)
+        {
+            var record = GetNotificationPermission();
+            if (record != null && record.Count > 0)
+            {
+                dbConn.Update(isAllowed);
+            }
+            else
+            {
+                dbConn.Insert(isAllowed);
+            }
+        }
+
+        public List<NotificationPermission> GetNotificationPermission()
+        {
+            return dbConn.Query<NotificationPermission>("Select * From [NotificationPermission]");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace PelteTo.DAL.SQLlite
+{
+    public interface IDbHelper
+    {
+        SQLiteConnection GetConnection();
+    }
+}

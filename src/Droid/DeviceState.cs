@@ -1,0 +1,15 @@
+using Android.Graphics;
+using PelteTo.Droid.Utility;
+using PelteTo.Utilities;
+using Xamarin.Forms;
+
+namespace PelteTo.Droid
+{
+    public class DeviceState : IDeviceState
+    {
+        public bool isNetworkReachable()
+        {
+            return Connectivity.CheckConnectivity();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelteTo.Manager.Interfaces
+{
+    public interface IAppRating
+    {
+        void RateApp();
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelteTo.Utilities
+{
+    public interface IDeviceState
+    {
+        bool isNetworkReachable();
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelteTo.Utilities
+{
+    public interface IDeviceVersion
+    {
+        bool isVersionBelowAndroidM();
+    }
+}
