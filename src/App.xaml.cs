@@ -200,20 +200,20 @@ namespace PelteTo
 
         protected override void OnStart()
         {
-            // Checked on start only; OnResume does nothing, so resuming from the background never
-            // checks the timeout.
+            // Checked on start and again on resume from the background.
             CheckSession();
         }
 
         // Save the timerstamp when the app goes to sleep
         protected override void OnSleep()
         {
-            // Every sleep adds a row; CheckForSessionTimeOut uses the last one.
+            // One row keeps the time of the latest sleep; CheckForSessionTimeOut reads it.
             session.StoreTimeStamp();
         }
 
         protected override void OnResume()
         {
+            CheckSession();
         }
 
 

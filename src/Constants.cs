@@ -5,8 +5,8 @@ namespace PelteTo
 	/// </summary>
 	public class Constants
 	{
-        // Default Landing page URL
-        public static string LandingPageUrl = "https://www.restaurant-shop.example";
+        // Default Landing page URL; the PELTETO_SITE_URL setting points the app at another site
+        public static string LandingPageUrl = System.Environment.GetEnvironmentVariable("PELTETO_SITE_URL") ?? "https://www.restaurant-shop.example";
 
 		// Web api request url
 		public static string ServiceBaseUrl = LandingPageUrl +
@@ -167,7 +167,7 @@ namespace PelteTo
         public static string UserProfileText = "User profile";
 
         //Facebook Login URL
-        public static string FacebookLoginUrl = "https://www.restaurant-shop.example/Login/AppSignInWithFacebook";
+        public static string FacebookLoginUrl = LandingPageUrl + "/Login/AppSignInWithFacebook";
 
 
 

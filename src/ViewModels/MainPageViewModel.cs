@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using PelteTo.DAL;
 using PelteTo.Models;
 using PelteTo.Utilities;
-using PelteTo.Interfaces;
 
 namespace PelteTo.ViewModels
 {

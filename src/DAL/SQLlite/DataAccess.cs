@@ -26,8 +26,7 @@ namespace PelteTo.DAL.SQLlite
         }
 
         /// <summary>
-        /// Upsert for a single-row table. Update matches by primary key, so menus must carry the Id
-        /// of the stored row; a new object with Id 0 updates nothing and returns 0.
+        /// Upsert for a single-row table: an existing row is updated under its own Id.
         /// </summary>
         public int SaveMenu(MenuList menus)
         {
@@ -35,6 +34,7 @@ namespace PelteTo.DAL.SQLlite
 
             if (existingRecord != null && existingRecord.Count > 0)
             {
+                menus.Id = existingRecord[0].Id;
                 return dbConn.Update(menus);
             }
             else
@@ -59,6 +59,7 @@ namespace PelteTo.DAL.SQLlite
 
             if (existingRecord != null && existingRecord.Count > 0)
             {
+                timeStamp.Id = existingRecord[0].Id;
                 return dbConn.Update(timeStamp);
             }
             else
@@ -73,14 +74,14 @@ namespace PelteTo.DAL.SQLlite
         }
 
         /// <summary>
-        /// Same single-row pattern: the user passed in must have the stored row's primary key for
-        /// Update to change anything.
+        /// Same single-row pattern: the stored user row is updated under its own Id.
         /// </summary>
         public void SaveUserDetails(UserData user)
         {
             var users = RetrieveUserDetails();
             if (users != null && users.Count > 0)
             {
+                user.Id = users[0].Id;
                 dbConn.Update(user);
             }
             else
@@ -99,14 +100,14 @@ namespace PelteTo.DAL.SQLlite
         }
 
         /// <summary>
-        /// A fresh NotificationPermission has Id 0, so once a row exists this Update matches no row
-        /// and the stored flag stays as it was.
+        /// Same single-row pattern: the stored flag is updated under its own Id.
         /// </summary>
         public void SaveNotificationPermission(NotificationPermission isAllowed)
         {
             var record = GetNotificationPermission();
             if (record != null && record.Count > 0)
             {
+                isAllowed.Id = record[0].Id;
                 dbConn.Update(isAllowed);
             }
             else

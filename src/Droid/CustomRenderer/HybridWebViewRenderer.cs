@@ -18,6 +18,8 @@ using Firebase.Crashlytics;
 using Java.Interop;
 using Org.Json;
 
+[assembly: ExportRenderer(typeof(HybridWebView), typeof(PelteTo.Droid.CustomRenderer.HybridWebViewRenderer))]
+
 namespace PelteTo.Droid.CustomRenderer
 {
     /// <summary>
@@ -93,12 +95,12 @@ namespace PelteTo.Droid.CustomRenderer
 
                     if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                     {
-                        webView.SetWebViewClient(new WebViewClient());
+                        webView.SetWebViewClient(new CustomWebViewClient());
                         webView.SetWebChromeClient(GetWebChromeClient());
                     }
                     else
                     {
-                        webView.SetWebViewClient(new WebViewClient());
+                        webView.SetWebViewClient(new CustomWebViewClient());
                         webView.SetWebChromeClient(GetWebChromeClient());
                     }
                     webView.LayoutParameters = new global::Android.Widget.LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);

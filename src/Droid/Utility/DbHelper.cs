@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using PelteTo.DAL.SQLlite;
 using SQLite;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(PelteTo.Droid.Utility.DbHelper))]
 
 namespace PelteTo.Droid.Utility
 {

@@ -1,5 +1,8 @@
 using Android.OS;
 using PelteTo.Utilities;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(PelteTo.Droid.Utility.DeviceVersion))]
 
 namespace PelteTo.Droid.Utility
 {
