@@ -110,8 +110,9 @@ namespace PelteTo.Droid
                             if (url.Contains("?"))
                             {
                                 // Split yields the segment after the first "?". Any further "?"
-                                // characters end up in later segments and are dropped.
-                                App.NavigationParam = Utilities.Utility.CreateNavigationUrl(url.Split(Char.Parse("?"))[1], string.Empty, string.Empty,string.Empty);
+                                // characters end up in later segments and are dropped. The query is
+                                // passed as the deep-link parameter, appended as given.
+                                App.NavigationParam = Utilities.Utility.CreateNavigationUrl(string.Empty, string.Empty, string.Empty, url.Split(Char.Parse("?"))[1]);
                             }
                         }
                     }

@@ -54,9 +54,11 @@ namespace PelteTo.Views
             MenuIcon.HeightRequest = NavigationBar.Height;
             tapGestureForLogo = new TapGestureRecognizer();
             tapGestureForLogo.Tapped += OnLogoTapped;
+            LogoImg.GestureRecognizers.Add(tapGestureForLogo);
 
             promoIconTapGesture = new TapGestureRecognizer();
             promoIconTapGesture.Tapped += PromoIconTapped;
+            Promo.GestureRecognizers.Add(promoIconTapGesture);
 
             Device.BeginInvokeOnMainThread(async () =>
             {
