@@ -249,7 +249,8 @@ namespace Android.Content
             if (filter.Action == IntentFilter.ConnectivityChange)
             {
                 var sticky = new Intent(IntentFilter.ConnectivityChange);
-                Phone.RunOnMain(() => receiver.OnReceive(this, sticky));
+                // It comes from the system, so it runs after what the activity itself posts meanwhile.
+                Phone.RunOnMain(() => Phone.RunOnMain(() => receiver.OnReceive(this, sticky)));
                 return sticky;
             }
             return null;

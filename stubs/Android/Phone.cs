@@ -89,16 +89,15 @@ namespace PhoneHost
         public static bool IsGranted(string permission)
         {
             if (permission.EndsWith("POST_NOTIFICATIONS") && !NotificationsOn) return false;
-            return !DeniedPermissions.Any(p => permission.EndsWith(p, StringComparison.OrdinalIgnoreCase));
+            return !DeniedPermissions.Contains(permission);
         }
 
+        /// <summary>One request for the permissions not granted; the answer applies to all of them.</summary>
         public static async void RequestPermissions(string[] permissions)
         {
-            foreach (var permission in permissions.Where(p => !IsGranted(p)))
-            {
-                var allowed = await Ask("permission request " + permission);
-                if (allowed) DeniedPermissions.RemoveWhere(p => permission.EndsWith(p, StringComparison.OrdinalIgnoreCase));
-            }
+            var asked = permissions.Where(p => !IsGranted(p)).ToList();
+            if (asked.Count == 0) return;
+            if (await Ask("permission request " + string.Join(", ", asked))) DeniedPermissions.ExceptWith(asked);
         }
 
         public static void Kill(int pid)
@@ -107,6 +106,14 @@ namespace PhoneHost
             OnKill?.Invoke(pid);
             Environment.Exit(0);
         }
+    }
+
+    /// <summary>The phone's own network: while it is off, the app's HTTP requests fail to connect.</summary>
+    public class PhoneNetwork : System.Net.IWebProxy
+    {
+        public System.Net.ICredentials Credentials { get; set; }
+        public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:9");
+        public bool IsBypassed(Uri host) => Phone.NetworkOn;
     }
 
     public class Prompt

@@ -314,7 +314,7 @@ namespace Plugin.Permissions
                     var allowed = await Phone.Ask("permission request " + permission);
                     foreach (var name in AndroidNames(permission))
                     {
-                        if (allowed) Phone.DeniedPermissions.RemoveWhere(p => name.EndsWith(p, StringComparison.OrdinalIgnoreCase));
+                        if (allowed) Phone.DeniedPermissions.Remove(name);
                         else refused.Add(name);
                     }
                 }

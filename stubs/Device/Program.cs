@@ -51,6 +51,7 @@ static class DeviceProgram
         Environment.SetEnvironmentVariable("HOME", Phone.DataDir);
         System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Phone.DataDir, "Documents"));
         Phone.StartActivityHandler = Launch;
+        System.Net.Http.HttpClient.DefaultProxy = new PhoneNetwork();
 
         var commands = new BlockingCollection<string>();
         new Thread(() =>

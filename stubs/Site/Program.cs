@@ -48,7 +48,9 @@ static class SiteProgram
         if (request.HttpMethod == "GET" && path == "/api/MobileApp/AppMenu")
         {
             response.ContentType = "application/json";
-            content = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "menu.json"));
+            // Links in the menu that leave the app's pages point back at this site.
+            var site = request.Url.GetLeftPart(UriPartial.Authority);
+            content = Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "menu.json")).Replace("{site}", site));
         }
         else if (request.HttpMethod == "POST" && (path == "/api/MobileApp/SetFirebaseRegistrationId" || path == "/Login/AppSignInWithFacebook"))
         {

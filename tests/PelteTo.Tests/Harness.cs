@@ -127,3 +127,26 @@ namespace PelteTo.Tests
         }
     }
 }
+
+namespace PelteTo.Tests
+{
+    public static class Check
+    {
+        /// <summary>The device JSON that a page address carries Base64-encoded in its appurl.</summary>
+        public static Newtonsoft.Json.Linq.JObject AppUrl(string line)
+        {
+            var start = line.IndexOf("appurl=") + 7;
+            var end = line.IndexOfAny(new[] { '&', ' ' }, start);
+            var value = line.Substring(start, (end < 0 ? line.Length : end) - start);
+            return Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value)));
+        }
+
+        public static SQLite.SQLiteConnection Db(Phone phone) =>
+            new SQLite.SQLiteConnection(Path.Combine(phone.DataDir, "Documents", "SQLiteEx.db3"), true);
+
+        public static string Json(object value) => Newtonsoft.Json.JsonConvert.SerializeObject(value);
+
+        /// <summary>The page's message for a key, as the site's script sends it.</summary>
+        public static string Page(string key, object value) => "page " + Json(new { key, value });
+    }
+}
