@@ -178,6 +178,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element is VisualElement visual && !Renderers.ContainsKey(element))
             {
+                visual.IsPlatformEnabled = true;
                 var type = Registrar.Registered.GetHandlerType(element.GetType());
                 if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
                 {
