@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace PelteTo.Tests
+{
+    public class PushTests
+    {
+        const string Deal = "push title=Deal body=Half price pn_type=2 returnURL=/Deals multicast_id=9";
+
+        [Fact]
+        public void NewTokenIsSentToTheSite()
+        {
+            using var phone = new Phone();
+            var mark = Site.Shared.Mark;
+            phone.Do("token abc");
+            var post = Site.Shared.Since(mark, l => l.Contains("SetFirebaseRegistrationId")).Single(l => l.Contains("SetFirebaseRegistrationId"));
+
+            var body = post.Substring(post.IndexOf("body=") + 5);
+            var request = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(JToken.Parse(body).ToString())));
+            Assert.Equal(File.ReadAllText(Path.Combine(phone.DataDir, "android_id")), (string)request["mobileDeviceId"]);
+            Assert.Equal("abc", (string)request["firebaseRegistrationId"]);
+        }
+
+        [Fact]
+        public void MessagesShowInTheTrayWithTheirPictures()
+        {
+            using var phone = new Phone();
+            Assert.Contains("notification: Deal", phone.Do(Deal));
+            phone.Do("push title=Feast body=Two for one img_url=" + Site.Shared.Url + "/images/small.png img_large_url=" + Site.Shared.Url + "/images/large.png");
+            var screen = phone.Screen();
+
+            Assert.Contains("tray 1: Deal | Half price | style big text | icon @drawable/icon | channel com.RenvanixOrderServ.KFCSGPDroid\n", screen);
+            Assert.Contains("tray 2: Feast | Two for one | style custom | icon @drawable/icon | channel com.RenvanixOrderServ.KFCSGPDroid | large icon image of 70 bytes"
+                + " | banner TextView title: Feast; ImageView imageBanner: image of 70 bytes; TextView titleid: Feast; TextView contentid: Two for one", screen);
+        }
+
+        [Fact]
+        public void OpeningANotificationShowsItsPageRunningOrNot()
+        {
+            string data;
+            using (var phone = new Phone())
+            {
+                data = phone.DataDir;
+                phone.Do(Deal);
+                var mark = Site.Shared.Mark;
+                phone.Do("notification 1");
+                var page = Site.Shared.Since(mark, l => l.Contains("/Notification?")).Single(l => l.Contains("/Notification?"));
+                Assert.Matches(@"GET /Notification\?appurl=[^&]+&pn_type=2&returnURL=/Deals&multicast_id=9 AuthorizationToken=$", page);
+                Assert.DoesNotContain("tray 1", phone.Screen());
+
+                phone.Do(Deal);
+                phone.Do("back");
+                phone.Do("back");
+                Assert.Contains("process ended", phone.Do("back"));
+            }
+            var before = Site.Shared.Mark;
+            using var again = new Phone("--notification 1", data);
+            Assert.Contains("analytics: OpenNotification {Id=1}", again.Started);
+            Assert.Contains(Site.Shared.Since(before, l => l.Contains("/Notification?")), l => l.Contains("/Notification?") && l.Contains("&pn_type=2&returnURL=/Deals&multicast_id=9 "));
+            Assert.Contains("web view " + Site.Shared.Url + "/Notification?", again.Screen());
+        }
+
+        [Fact]
+        public void DeepLinksOpenTheirPage()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Do("open tormenex-sg://promo/Deals");
+                Assert.EndsWith("web view tormenex-sg://promo/Deals", phone.Screen());
+            }
+            var mark = Site.Shared.Mark;
+            using var linked = new Phone("--uri https://tormenex.page.link/?pn_type=3&returnURL=/Menu --extra com.google.firebase.dynamiclinks.DYNAMIC_LINK_DATA=1");
+            Assert.Contains("Link is....https://tormenex.page.link/?pn_type=3&returnURL=/Menu", linked.Started);
+            Assert.Contains(Site.Shared.Since(mark, l => l.Contains("/Notification?")), l => l.Contains("/Notification?") && l.Contains("&pn_type=3&returnURL=/Menu "));
+        }
+    }
+}
