@@ -218,7 +218,6 @@ namespace Android.Content
     {
         public const string ConnectivityService = "connectivity";
         public const string LocationService = "location";
-        public const string NotificationService = "notification";
         static readonly ContentResolver resolver = new ContentResolver();
 
         public virtual Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
@@ -233,7 +232,6 @@ namespace Android.Content
             {
                 case ConnectivityService: return new Android.Net.ConnectivityManager();
                 case LocationService: return new Android.Locations.LocationManager();
-                case NotificationService: return Android.App.NotificationManager.FromContext(this);
                 default: return null;
             }
         }
@@ -316,7 +314,6 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri data) { Action = action; Data = data; }

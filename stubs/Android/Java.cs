@@ -159,8 +159,6 @@ namespace Org.Json
             }
             return sb.Append('"').ToString();
         }
-
-        public override string ToString() => "{" + string.Join(",", values.Select(kv => Quote(kv.Key) + ":" + Quote(kv.Value))) + "}";
     }
 }
 

@@ -27,11 +27,8 @@ namespace PhoneHost
         public static readonly List<string> Toasts = new List<string>();
         public static readonly List<Android.Content.BroadcastReceiver> Receivers = new List<Android.Content.BroadcastReceiver>();
         public static Android.App.Activity CurrentActivity;
-        public static Android.Webkit.WebView ShownWebView;
         public static object ShownDialog;
-        public static Action<Android.App.Activity, int, int, Android.Content.Intent> FacebookResult;
         public static Func<Android.Content.Intent, bool> StartActivityHandler;
-        public static Action<int> OnKill;
 
         public static void Print(string line)
         {
@@ -103,7 +100,6 @@ namespace PhoneHost
         public static void Kill(int pid)
         {
             Print("process ended");
-            OnKill?.Invoke(pid);
             Environment.Exit(0);
         }
     }

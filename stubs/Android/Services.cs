@@ -340,10 +340,7 @@ namespace Plugin.Calendars.Abstractions
         public List<CalendarEvent> Events { get; } = new List<CalendarEvent>();
     }
 
-    public class CalendarEventReminder
-    {
-        public TimeSpan TimeBefore { get; set; } = TimeSpan.FromMinutes(15);
-    }
+    public class CalendarEventReminder { }
 
     public class CalendarEvent
     {

@@ -110,7 +110,6 @@ namespace Android.Webkit
         public WebSettings Settings { get; } = new WebSettings();
         public List<string> InjectedScripts { get; } = new List<string>();
         public string Url => index >= 0 ? history[index].Url : null;
-        public string Title { get; private set; }
 
         public void SetWebViewClient(WebViewClient client) => this.client = client;
         public void SetWebChromeClient(WebChromeClient client) { }
@@ -208,10 +207,9 @@ namespace Android.Webkit
                     try
                     {
                         if (number != loadNumber) return;
-                        var (status, reason, title) = t.Result;
+                        var (status, reason) = t.Result;
                         if (status == 0) client.OnReceivedError(this, request, new WebResourceError { Description = reason });
                         else if (status >= 400) client.OnReceivedHttpError(this, request, new WebResourceResponse { StatusCode = status, ReasonPhrase = reason });
-                        Title = title;
                         client.OnPageFinished(this, url);
                     }
                     finally
@@ -222,12 +220,12 @@ namespace Android.Webkit
             });
         }
 
-        static async Task<(int Status, string Reason, string Title)> Fetch(WebResourceRequest request)
+        static async Task<(int Status, string Reason)> Fetch(WebResourceRequest request)
         {
             var url = request.Url.ToString();
-            if (!Phone.NetworkOn) return (0, "net::ERR_INTERNET_DISCONNECTED", null);
+            if (!Phone.NetworkOn) return (0, "net::ERR_INTERNET_DISCONNECTED");
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
-                return (0, "net::ERR_UNKNOWN_URL_SCHEME", null);
+                return (0, "net::ERR_UNKNOWN_URL_SCHEME");
             try
             {
                 var message = new HttpRequestMessage(HttpMethod.Get, uri);
@@ -239,15 +237,12 @@ namespace Android.Webkit
                 {
                     foreach (var cookie in set) CookieManager.Instance.Jar.SetCookies(uri, cookie);
                 }
-                var body = await response.Content.ReadAsStringAsync();
-                var start = body.IndexOf("<title>", StringComparison.OrdinalIgnoreCase);
-                var end = body.IndexOf("</title>", StringComparison.OrdinalIgnoreCase);
-                var title = start >= 0 && end > start ? body.Substring(start + 7, end - start - 7) : null;
-                return ((int)response.StatusCode, response.ReasonPhrase, title);
+                await response.Content.ReadAsStringAsync();
+                return ((int)response.StatusCode, response.ReasonPhrase);
             }
             catch (HttpRequestException e)
             {
-                return (0, "net::ERR_CONNECTION_REFUSED " + e.Message, null);
+                return (0, "net::ERR_CONNECTION_REFUSED " + e.Message);
             }
         }
     }

@@ -121,9 +121,6 @@ static class DeviceProgram
         typeof(FirebaseMessagingService).IsAssignableFrom(t)
         && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT"))));
 
-    static Dictionary<string, string> Pairs(string text) => text.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-        .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : string.Empty);
-
     static Dictionary<string, string> PairsOf(string text)
     {
         // Values may hold spaces: a new pair starts at a word that holds '='.
@@ -173,7 +170,7 @@ static class DeviceProgram
             case "push": Service.OnMessageReceived(new RemoteMessage(PairsOf(rest))); break;
             case "notification": OpenNotification(int.Parse(rest)); break;
             case "open": Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest))); break;
-            case "fb-login": Xamarin.Facebook.Login.LoginManager.Instance.Finish(Pairs(rest)); break;
+            case "fb-login": Xamarin.Facebook.Login.LoginManager.Instance.Finish(PairsOf(rest)); break;
             case "fb-cancel": Xamarin.Facebook.Login.LoginManager.Instance.Finish(null); break;
             default: throw new DeviceException("unknown command " + verb);
         }
