@@ -255,12 +255,14 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Starts what the intent names: this app's activity, an app installed for the URI's scheme,
+        /// Starts what the intent names: this app's activity (by type, or by a scheme its intent
+        /// filter declares), an app installed for the URI's scheme,
         /// or a settings screen; no match throws ActivityNotFoundException as Android does.
         /// </summary>
         public virtual void StartActivity(Intent intent)
         {
-            if (intent.Component != null || intent.Data?.Scheme == "tormenex-sg")
+            if (intent.Component != null || Phone.LoadedTypes.SelectMany(t => t.GetCustomAttributes(typeof(Android.App.IntentFilterAttribute), false))
+                    .Any(f => intent.Data != null && ((Android.App.IntentFilterAttribute)f).DataScheme == intent.Data.Scheme))
             {
                 var running = Phone.CurrentActivity;
                 if (running != null && !running.IsFinishing) running.PerformNewIntent(intent);

@@ -22,6 +22,7 @@ namespace PhoneHost
         public static bool NotificationsOn = true;
         public static bool NetworkOn = true;
         public static int SdkInt = 34;
+        public static readonly string[] LocationPermissions = { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation };
         public static readonly MainLooper Looper = new MainLooper();
         public static readonly List<Prompt> Prompts = new List<Prompt>();
         public static readonly List<string> Toasts = new List<string>();
@@ -59,6 +60,10 @@ namespace PhoneHost
         }
 
         public static void RunOnMain(Action action) => Looper.Post(_ => action(), null);
+
+        /// <summary>Every type loaded in the process, the app's included.</summary>
+        public static IEnumerable<Type> LoadedTypes => AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return Type.EmptyTypes; } });
 
         /// <summary>An alert or request the user must answer; answer settles the oldest.</summary>
         public static Task<bool> Ask(string text)

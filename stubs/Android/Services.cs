@@ -292,7 +292,7 @@ namespace Plugin.Permissions
         static readonly HashSet<string> refused = new HashSet<string>();
 
         static string[] AndroidNames(Permission permission) => permission == Permission.Location
-            ? new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation }
+            ? Phone.LocationPermissions
             : new[] { "android.permission." + permission.ToString().ToUpperInvariant() };
 
         static PermissionStatus Status(Permission permission)

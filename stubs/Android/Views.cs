@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using System.Xml.Linq;
 using PhoneHost;
@@ -87,8 +86,7 @@ namespace Android.Views
     /// <summary>Looks up the app's own Resource designer class, as aapt's R table would.</summary>
     public static class ResourceNames
     {
-        static Type Nested(string kind) => AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return Type.EmptyTypes; } })
+        static Type Nested(string kind) => Phone.LoadedTypes
             .Where(t => t.Name == "Resource" && t.DeclaringType == null)
             .Select(t => t.GetNestedType(kind)).FirstOrDefault(t => t != null);
 

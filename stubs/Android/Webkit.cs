@@ -237,7 +237,6 @@ namespace Android.Webkit
                 {
                     foreach (var cookie in set) CookieManager.Instance.Jar.SetCookies(uri, cookie);
                 }
-                await response.Content.ReadAsStringAsync();
                 return ((int)response.StatusCode, response.ReasonPhrase);
             }
             catch (HttpRequestException e)

@@ -90,7 +90,7 @@ static class DeviceProgram
     static IEnumerable<string> List(string value) => value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
     static IEnumerable<string> PermissionNames(string name) => name == "location"
-        ? new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation }
+        ? Phone.LocationPermissions
         : name == "notifications" ? new[] { Android.Manifest.Permission.PostNotifications } : new[] { name };
 
     static Intent Copy(Intent from, string action, string uri)
