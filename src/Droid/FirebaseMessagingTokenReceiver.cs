@@ -44,6 +44,8 @@ namespace PelteTo.Droid
         {
             try
             {
+                App.NotificationData = new Models.NotificationData();
+                imgUrl = largeImgUrl = null;
                 if (message != null && message.Data != null && message.Data.ContainsKey(Constants.Title))
                 {
                     App.NotificationData.Title = message.Data[Constants.Title];

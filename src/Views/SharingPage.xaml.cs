@@ -534,6 +534,7 @@ namespace PelteTo.Views
                 requestNeededPermission.Add(Constants.EMAIL);
                 requestNeededPermission.Add(Constants.PUBLIC_PROFILE);
                 LoginManager.Instance.LogInWithReadPermissions((Activity)App.AndroidContext, requestNeededPermission);
+                MessagingCenter.Unsubscribe<UserProfile>(this, "FBLoginDetails");
                 MessagingCenter.Subscribe<UserProfile>(this, "FBLoginDetails", (UserProfile userData) =>
                 {
                     if (userData != null)

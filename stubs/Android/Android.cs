@@ -341,7 +341,7 @@ namespace Android.Content
             ["action"] = Action,
             ["data"] = Data?.ToString(),
             ["component"] = Component?.AssemblyQualifiedName,
-            ["extras"] = extras?.Values.ToDictionary(kv => kv.Key, kv => kv.Value is bool b ? "bool:" + b : "string:" + kv.Value),
+            ["extras"] = extras?.Values.ToDictionary(kv => kv.Key, kv => kv.Value is bool b ? "bool:" + b : kv.Value == null ? null : "string:" + kv.Value),
         });
 
         public static Intent Load(string json)
@@ -357,8 +357,8 @@ namespace Android.Content
                 foreach (var extra in root.GetProperty("extras").EnumerateObject())
                 {
                     var value = extra.Value.GetString();
-                    if (value.StartsWith("bool:")) intent.PutExtra(extra.Name, bool.Parse(value.Substring(5)));
-                    else intent.PutExtra(extra.Name, value.Substring(7));
+                    if (value?.StartsWith("bool:") == true) intent.PutExtra(extra.Name, bool.Parse(value.Substring(5)));
+                    else intent.PutExtra(extra.Name, value?.Substring(7));
                 }
             }
             return intent;

@@ -36,6 +36,12 @@ namespace PelteTo.Tests
             Assert.Contains("tray 1: Deal | Half price | style big text | icon @drawable/icon | channel com.RenvanixOrderServ.KFCSGPDroid\n", screen);
             Assert.Contains("tray 2: Feast | Two for one | style custom | icon @drawable/icon | channel com.RenvanixOrderServ.KFCSGPDroid | large icon image of 70 bytes"
                 + " | banner TextView title: Feast; ImageView imageBanner: image of 70 bytes; TextView titleid: Feast; TextView contentid: Two for one", screen);
+
+            phone.Do("push title=Night body=Late snacks");
+            Assert.EndsWith("tray 3: Night | Late snacks | style big text | icon @drawable/icon | channel com.RenvanixOrderServ.KFCSGPDroid", phone.Screen());
+            var mark = Site.Shared.Mark;
+            phone.Do("notification 3");
+            Assert.Contains(Site.Shared.Since(mark, l => l.Contains("/Notification?")), l => l.Contains("/Notification?") && l.Contains("&pn_type=0&returnURL=&multicast_id= "));
         }
 
         [Fact]

@@ -26,6 +26,12 @@ namespace PelteTo.Tests
             mark = Site.Shared.Mark;
             phone.Do("fb-cancel");
             Assert.DoesNotContain(Site.Shared.Since(mark), l => l.Contains("AppSignInWithFacebook"));
+
+            phone.Do(Page("signInWithFB", "/Cart"));
+            mark = Site.Shared.Mark;
+            phone.Do("fb-login id=42 email=ann@mail.example first_name=Ann last_name=Lee");
+            post = Site.Shared.Since(mark, l => l.Contains("AppSignInWithFacebook")).Single(l => l.Contains("AppSignInWithFacebook"));
+            Assert.Equal("/Cart", (string)JObject.Parse(post.Substring(post.IndexOf("body=") + 5))["ReturnUrl"]);
         }
 
         [Fact]
