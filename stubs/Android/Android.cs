@@ -35,7 +35,7 @@ namespace Android
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { KitkatWatch = 20, Lollipop = 21, M = 23, O = 26, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { KitkatWatch = 20, Lollipop = 21, M = 23, O = 26 }
 
     public static class Build
     {
@@ -175,8 +175,8 @@ namespace Android.Provider
 namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
-    public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum LaunchMode { SingleTop = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
     [Flags] public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
     [Flags] public enum PackageInfoFlags { MetaData = 0x80 }
 
@@ -324,7 +324,6 @@ namespace Android.Content
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public Type Component { get; set; }
-        public ActivityFlags Flags { get; private set; }
         Android.OS.Bundle extras;
 
         /// <summary>Null until an extra is put, as Android answers.</summary>
@@ -333,7 +332,7 @@ namespace Android.Content
         public Intent PutExtra(string key, string value) { (extras ??= new Android.OS.Bundle()).PutString(key, value); return this; }
         public Intent PutExtra(string key, bool value) { (extras ??= new Android.OS.Bundle()).PutBoolean(key, value); return this; }
         public string GetStringExtra(string key) => extras?.GetString(key);
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) => this;
 
         /// <summary>The intent as text, for the tray file and the device's start options.</summary>
         public string Save() => JsonSerializer.Serialize(new Dictionary<string, object>
@@ -461,9 +460,8 @@ namespace Android.App
 
     public class Window : Java.Lang.Object
     {
-        public Android.Views.WindowManagerFlags Flags { get; private set; } = Android.Views.WindowManagerFlags.TranslucentStatus;
-        public void ClearFlags(Android.Views.WindowManagerFlags flags) => Flags &= ~flags;
-        public void AddFlags(Android.Views.WindowManagerFlags flags) => Flags |= flags;
+        public void ClearFlags(Android.Views.WindowManagerFlags flags) { }
+        public void AddFlags(Android.Views.WindowManagerFlags flags) { }
     }
 
     /// <summary>An activity; stubs/Device drives its lifecycle through the Perform methods.</summary>
@@ -476,9 +474,7 @@ namespace Android.App
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnResume() { }
-        protected virtual void OnPause() { }
         protected virtual void OnStop() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
@@ -490,7 +486,6 @@ namespace Android.App
         {
             if (IsFinishing) return;
             IsFinishing = true;
-            PerformPause();
             PerformStop();
             OnDestroy();
             Phone.Print("activity finished");
@@ -499,9 +494,7 @@ namespace Android.App
         public void PerformCreate(Bundle state) { Phone.CurrentActivity = this; OnCreate(state); }
         public void PerformStart() => OnStart();
         public void PerformResume() => OnResume();
-        public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
-        public void PerformRestart() => OnRestart();
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }

@@ -87,19 +87,19 @@ namespace PhoneHost
             return true;
         }
 
-        /// <summary>Permission as the device grants it; notifications follow the device's setting.</summary>
-        public static bool IsGranted(string permission)
-        {
-            if (permission.EndsWith("POST_NOTIFICATIONS") && !NotificationsOn) return false;
-            return !DeniedPermissions.Contains(permission);
-        }
+        /// <summary>Permission as the device grants it; the notification permission is the notifications setting.</summary>
+        public static bool IsGranted(string permission) => permission == Android.Manifest.Permission.PostNotifications
+            ? NotificationsOn
+            : !DeniedPermissions.Contains(permission);
 
         /// <summary>One request for the permissions not granted; the answer applies to all of them.</summary>
         public static async void RequestPermissions(string[] permissions)
         {
             var asked = permissions.Where(p => !IsGranted(p)).ToList();
             if (asked.Count == 0) return;
-            if (await Ask("permission request " + string.Join(", ", asked))) DeniedPermissions.ExceptWith(asked);
+            if (!await Ask("permission request " + string.Join(", ", asked))) return;
+            NotificationsOn |= asked.Contains(Android.Manifest.Permission.PostNotifications);
+            DeniedPermissions.ExceptWith(asked);
         }
 
         public static void Kill(int pid)

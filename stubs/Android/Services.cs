@@ -108,7 +108,7 @@ namespace Xamarin.Facebook
 {
     using Android.Content;
 
-    public enum LoggingBehavior { Requests, AppEvents }
+    public enum LoggingBehavior { Requests }
 
     public class FacebookException : Java.Lang.Exception
     {
@@ -218,14 +218,16 @@ namespace Xamarin.Facebook.Login
             Phone.Print("facebook: sign-in asked for " + string.Join(", ", permissions));
         }
 
-        /// <summary>The device finishes the sign-in: the profile typed there, or null for cancel.</summary>
-        public void Finish(IDictionary<string, string> profile)
+        /// <summary>The device finishes the sign-in with the profile typed there, or null for cancel; false when none was started.</summary>
+        public bool Finish(IDictionary<string, string> profile)
         {
-            var activity = signingIn ?? throw new InvalidOperationException("no Facebook sign-in was started");
+            var activity = signingIn;
+            if (activity == null) return false;
             signingIn = null;
             var data = new Intent("com.facebook.LOGIN");
             foreach (var kv in profile ?? new Dictionary<string, string>()) data.PutExtra(kv.Key, kv.Value);
             activity.PerformActivityResult(LoginCallbackManager.LoginRequestCode, profile != null ? Result.Ok : Result.Canceled, data);
+            return true;
         }
     }
 }
@@ -263,8 +265,8 @@ namespace Xamarin.Facebook.Applinks
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Calendar, Camera, Contacts, Location, Microphone, Phone, Photos, Reminders, Sensors, Sms, Storage, Speech }
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum Permission { Location = 4 }
+    public enum PermissionStatus { Denied = 0, Granted = 2, Unknown = 4 }
 
     public interface IPermissions
     {
@@ -284,20 +286,16 @@ namespace Plugin.Permissions
     }
 
     /// <summary>
-    /// The device's permission store: a permission never asked for is Unknown, a refused one
-    /// Denied; a request for one not granted waits for the device's answer.
+    /// The device's permission store for Location (coarse and fine): never asked for is Unknown, refused
+    /// is Denied; a request when not granted waits for the device's answer.
     /// </summary>
     class DevicePermissions : IPermissions
     {
         static readonly HashSet<string> refused = new HashSet<string>();
 
-        static string[] AndroidNames(Permission permission) => permission == Permission.Location
-            ? Phone.LocationPermissions
-            : new[] { "android.permission." + permission.ToString().ToUpperInvariant() };
-
         static PermissionStatus Status(Permission permission)
         {
-            var names = AndroidNames(permission);
+            var names = Phone.LocationPermissions;
             if (names.All(Phone.IsGranted)) return PermissionStatus.Granted;
             return names.Any(refused.Contains) ? PermissionStatus.Denied : PermissionStatus.Unknown;
         }
@@ -312,7 +310,7 @@ namespace Plugin.Permissions
                 if (Status(permission) != PermissionStatus.Granted)
                 {
                     var allowed = await Phone.Ask("permission request " + permission);
-                    foreach (var name in AndroidNames(permission))
+                    foreach (var name in Phone.LocationPermissions)
                     {
                         if (allowed) Phone.DeniedPermissions.Remove(name);
                         else refused.Add(name);
@@ -337,7 +335,6 @@ namespace Plugin.Calendars.Abstractions
     {
         public string Name { get; set; }
         public bool CanEditEvents { get; set; }
-        public List<CalendarEvent> Events { get; } = new List<CalendarEvent>();
     }
 
     public class CalendarEventReminder { }
@@ -384,7 +381,6 @@ namespace Plugin.Calendars
         public Task AddOrUpdateEventAsync(Calendar calendar, CalendarEvent e)
         {
             if (!calendar.CanEditEvents) throw new UnauthorizedAccessException("calendar " + calendar.Name + " is read-only");
-            calendar.Events.Add(e);
             Phone.Print("calendar: added \"" + e.Name + "\" to " + calendar.Name + ", " + e.Start.ToString("yyyy-MM-dd HH:mm") + " to "
                 + e.End.ToString("yyyy-MM-dd HH:mm") + " local, at " + e.Location + ": " + e.Description + ", " + (e.Reminders?.Count ?? 0) + " reminder(s)");
             return Task.CompletedTask;

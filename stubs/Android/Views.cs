@@ -12,9 +12,9 @@ using PhoneHost;
 namespace Android.Views
 {
     [Flags] public enum WindowManagerFlags { TranslucentStatus = 0x4000000, DrawsSystemBarBackgrounds = unchecked((int)0x80000000) }
-    public enum LayerType { None, Software, Hardware }
+    public enum LayerType { Software = 1, Hardware = 2 }
     public enum ScrollbarStyles { InsideOverlay = 0 }
-    public enum OverScrollMode { Always, IfContentScrolls, Never }
+    public enum OverScrollMode { Never = 2 }
 
     public class View : Java.Lang.Object
     {
@@ -140,7 +140,7 @@ namespace Android.Widget
 {
     using Android.Views;
 
-    public enum ToastLength { Short, Long }
+    public enum ToastLength { Short }
 
     public class Toast : Java.Lang.Object
     {
@@ -172,11 +172,7 @@ namespace Android.Widget
 
     public class RatingBar : View
     {
-        public class RatingBarChangeEventArgs : EventArgs
-        {
-            public float Rating { get; set; }
-            public bool FromUser { get; set; }
-        }
+        public class RatingBarChangeEventArgs : EventArgs { }
 
         float rating;
         public bool IsIndicator { get; set; }
@@ -193,7 +189,7 @@ namespace Android.Widget
             {
                 if (IsIndicator) return;
                 rating = Math.Min(value, NumStars);
-                RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs { Rating = rating, FromUser = true });
+                RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs());
             }
         }
 
@@ -215,19 +211,15 @@ namespace Android.App
 {
     using Android.Content;
 
-    public enum NotificationImportance { Default = 3, High = 4 }
-    public enum NotificationVisibility { Private = 0, Public = 1 }
+    public enum NotificationImportance { High = 4 }
+    public enum NotificationVisibility { Public = 1 }
     [Flags] public enum PendingIntentFlags { OneShot = 0x40000000, Immutable = 0x4000000 }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public int Which { get; set; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 
     public class Dialog : Java.Lang.Object
     {
-        public bool Cancelable { get; private set; } = true;
-        public void SetCancelable(bool cancelable) => Cancelable = cancelable;
+        public void SetCancelable(bool cancelable) { }
         public virtual void Show() => Phone.ShownDialog = this;
         public void Dismiss() { if (Phone.ShownDialog == this) Phone.ShownDialog = null; }
     }
@@ -249,7 +241,7 @@ namespace Android.App
         /// <summary>A button press runs its handler and closes the dialog, as Android does.</summary>
         public void Press(string text)
         {
-            Buttons[text]?.Invoke(this, new DialogClickEventArgs { Which = -1 });
+            Buttons[text]?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
         }
 
@@ -282,9 +274,8 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
         public string Id { get; }
         public string Name { get; }
-        public bool Vibration { get; private set; }
         public NotificationVisibility LockscreenVisibility { get; set; }
-        public void EnableVibration(bool vibration) => Vibration = vibration;
+        public void EnableVibration(bool vibration) { }
     }
 
     /// <summary>The device's tray, kept in the app's data folder so it outlives a run.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for Android.Webkit: a web view with no rendering. LoadUrl runs the client's page
-// callbacks around a real HTTP GET, keeps a history and the page's cookies; "javascript:" URLs are
-// kept as injected scripts; EvaluateJavascript understands only location.href = <string literal>.
+// callbacks around a real HTTP GET, keeps a history and the page's cookies; "javascript:" URLs change
+// nothing; EvaluateJavascript understands only location.href = <string literal>.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,8 +50,8 @@ namespace Android.Webkit
 
     public class WebSettings : Java.Lang.Object
     {
-        public enum RenderPriority { Normal, High, Low }
-        public enum LayoutAlgorithm { Normal, SingleColumn, NarrowColumns }
+        public enum RenderPriority { High = 1 }
+        public enum LayoutAlgorithm { NarrowColumns = 2 }
 
         public bool JavaScriptEnabled { get; set; }
         public bool UseWideViewPort { get; set; }
@@ -108,7 +108,6 @@ namespace Android.Webkit
         public WebView(Android.Content.Context context) : base(context) { }
 
         public WebSettings Settings { get; } = new WebSettings();
-        public List<string> InjectedScripts { get; } = new List<string>();
         public string Url => index >= 0 ? history[index].Url : null;
 
         public void SetWebViewClient(WebViewClient client) => this.client = client;
@@ -122,11 +121,8 @@ namespace Android.Webkit
 
         public void LoadUrl(string url, IDictionary<string, string> headers)
         {
-            if (url.StartsWith("javascript:"))
-            {
-                InjectedScripts.Add(url.Substring("javascript:".Length).Trim());
-                return;
-            }
+            // No page script runs here, so a "javascript:" URL changes nothing.
+            if (url.StartsWith("javascript:")) return;
             history.RemoveRange(index + 1, history.Count - index - 1);
             history.Add((url, headers));
             index = history.Count - 1;

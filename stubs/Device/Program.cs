@@ -47,6 +47,8 @@ static class DeviceProgram
             }
             i++;
         }
+        // From API 33 the notification permission and the notifications setting are one.
+        if (Phone.DeniedPermissions.Remove(Android.Manifest.Permission.PostNotifications) && Phone.SdkInt >= 33) Phone.NotificationsOn = false;
         // The app's own files live in the data folder, as on a phone.
         Environment.SetEnvironmentVariable("HOME", Phone.DataDir);
         System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Phone.DataDir, "Documents"));
@@ -147,8 +149,8 @@ static class DeviceProgram
             case "tap": Tap(rest); break;
             case "page": WebView.CallFromPage("jsBridge", "invokeAction", rest); break;
             case "back": Activity.OnBackPressed(); break;
-            case "home": Activity.PerformPause(); Activity.PerformStop(); break;
-            case "return": Activity.PerformRestart(); Activity.PerformStart(); Activity.PerformResume(); break;
+            case "home": Activity.PerformStop(); break;
+            case "return": Activity.PerformStart(); Activity.PerformResume(); break;
             case "network":
                 Phone.NetworkOn = rest == "on";
                 foreach (var receiver in Phone.Receivers.Where(r => r.Filter?.Action == IntentFilter.ConnectivityChange).ToList())
@@ -169,11 +171,19 @@ static class DeviceProgram
             case "token": Service.OnNewToken(rest); break;
             case "push": Service.OnMessageReceived(new RemoteMessage(PairsOf(rest))); break;
             case "notification": OpenNotification(int.Parse(rest)); break;
-            case "open": Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest))); break;
-            case "fb-login": Xamarin.Facebook.Login.LoginManager.Instance.Finish(PairsOf(rest)); break;
-            case "fb-cancel": Xamarin.Facebook.Login.LoginManager.Instance.Finish(null); break;
+            case "open":
+                try { Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest))); }
+                catch (ActivityNotFoundException e) { throw new DeviceException(e.Message); }
+                break;
+            case "fb-login": FinishSignIn(PairsOf(rest)); break;
+            case "fb-cancel": FinishSignIn(null); break;
             default: throw new DeviceException("unknown command " + verb);
         }
+    }
+
+    static void FinishSignIn(Dictionary<string, string> profile)
+    {
+        if (!Xamarin.Facebook.Login.LoginManager.Instance.Finish(profile)) throw new DeviceException("no Facebook sign-in was started");
     }
 
     static void OpenNotification(int number)

@@ -54,8 +54,7 @@ static class SiteProgram
         }
         else if (request.HttpMethod == "POST" && (path == "/api/MobileApp/SetFirebaseRegistrationId" || path == "/Login/AppSignInWithFacebook"))
         {
-            response.ContentType = "application/json";
-            content = Encoding.UTF8.GetBytes("true");
+            content = Array.Empty<byte>();
         }
         else if (request.HttpMethod == "GET" && path.StartsWith("/images/"))
         {

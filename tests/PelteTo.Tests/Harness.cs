@@ -10,6 +10,7 @@ using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: PelteTo.Tests.RemoveDataFolders]
 
 namespace PelteTo.Tests
 {
@@ -84,11 +85,16 @@ namespace PelteTo.Tests
         public List<string> Log { get; } = new List<string>();
         public string DataDir { get; }
 
-        public Phone(string options = "", string dataDir = null)
+        /// <summary>The data folders made for phones in the running test.</summary>
+        public static readonly List<string> Created = new List<string>();
+
+        public Phone(string options = "", string dataDir = null, string timeZone = null)
         {
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "pelteto-" + Guid.NewGuid().ToString("N"));
-            process = Site.Start("Device.dll", "--data \"" + DataDir + "\" " + options,
-                new Dictionary<string, string> { ["PELTETO_SITE_URL"] = Site.Shared.Url });
+            if (dataDir == null) Created.Add(DataDir);
+            var environment = new Dictionary<string, string> { ["PELTETO_SITE_URL"] = Site.Shared.Url };
+            if (timeZone != null) environment["TZ"] = timeZone;
+            process = Site.Start("Device.dll", "--data \"" + DataDir + "\" " + options, environment);
             process.OutputDataReceived += (s, e) => { if (e.Data != null) output.Add(e.Data); else output.CompleteAdding(); };
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) output.Add("stderr: " + e.Data); };
             process.BeginOutputReadLine();
@@ -123,7 +129,17 @@ namespace PelteTo.Tests
 
         public void Dispose()
         {
-            try { process.Kill(); } catch (InvalidOperationException) { }
+            try { process.Kill(); process.WaitForExit(); } catch (InvalidOperationException) { }
+        }
+    }
+
+    /// <summary>Removes the data folders of the phones that a test started, once it ends.</summary>
+    public class RemoveDataFolders : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void After(System.Reflection.MethodInfo methodUnderTest)
+        {
+            foreach (var folder in Phone.Created.Where(Directory.Exists)) Directory.Delete(folder, true);
+            Phone.Created.Clear();
         }
     }
 }

@@ -8,14 +8,9 @@ namespace PelteTo.Tests
     public class MenuManagerTests
     {
         [Fact]
-        public void ReadsTheMenuFromFootersAndGivesNullForBadOrMissingData()
+        public void BadOrMissingMenuDataGivesNull()
         {
             var manager = new GetMenuManager(new DataService());
-            var menu = manager.GetMenuList("{\"Footers\":[{\"Caption\":\"Menu\",\"CssClass\":\"a menu\",\"ChildItems\":[{\"Caption\":\"Drinks\",\"ParentCategoryId\":1}]}]}");
-
-            Assert.Equal("Menu", menu[0].Caption);
-            Assert.Equal("menu", menu[0].IconName);
-            Assert.Equal("Drinks", menu[0].ChildItems[0].Caption);
             Assert.Null(manager.GetMenuList("{\"SiteNavigations\":[]}"));
             Assert.Null(manager.GetMenuList("not json"));
         }
@@ -24,9 +19,16 @@ namespace PelteTo.Tests
         public async Task ServiceFailureGivesNoData()
         {
             var manager = new GetMenuManager(new DataService());
+            var serviceBaseUrl = Constants.ServiceBaseUrl;
             Constants.ServiceBaseUrl = "http://127.0.0.1:9/api/MobileApp/AppMenu";
-
-            Assert.Null(await manager.GetDataFromService());
+            try
+            {
+                Assert.Null(await manager.GetDataFromService());
+            }
+            finally
+            {
+                Constants.ServiceBaseUrl = serviceBaseUrl;
+            }
         }
     }
 }

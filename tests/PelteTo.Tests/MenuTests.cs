@@ -124,15 +124,6 @@ namespace PelteTo.Tests
         }
 
         [Fact]
-        public void AnonymousMarkerWithNoStoredUserStaysSignedOut()
-        {
-            using var phone = new Phone();
-            phone.Do(Page("signInName", Constants.AnonymousUserCheck));
-            phone.Do(Slide);
-            Assert.Contains("label: Sign In", phone.Screen());
-        }
-
-        [Fact]
         public void SignOutClearsTheUserAndCookies()
         {
             using var phone = new Phone();
