@@ -53,7 +53,8 @@ namespace PelteTo.CustomControls
         private void SetTimer()
         {
             aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += OnTimedEvent;
+            // The timer ticks on a pool thread; the marker is moved on the main thread.
+            aTimer.Elapsed += (sender, e) => Device.BeginInvokeOnMainThread(() => OnTimedEvent(sender, e));
             // Each 250 ms slide finishes before the next 400 ms tick.
             aTimer.Interval = 400;
         }

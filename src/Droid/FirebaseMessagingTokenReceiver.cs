@@ -84,7 +84,7 @@ namespace PelteTo.Droid
             }
             catch (Exception e)
             {
-
+                Utilities.Utility.LogErrorDetails(e);
             }
         }
         
@@ -98,8 +98,10 @@ namespace PelteTo.Droid
                 {
                     Android.Graphics.BitmapFactory.Options options = new Android.Graphics.BitmapFactory.Options();
                     options.InJustDecodeBounds = false;
-                    bitmap = BitmapFactory.DecodeStream(new Java.Net.URL(App.NotificationData.ImageUrl).OpenStream(), null, options);
-                    bit = BitmapFactory.DecodeStream(new Java.Net.URL(App.NotificationData.LargeImageUrl).OpenStream(), null, options);
+                    using (var imageStream = new Java.Net.URL(App.NotificationData.ImageUrl).OpenStream())
+                        bitmap = BitmapFactory.DecodeStream(imageStream, null, options);
+                    using (var largeImageStream = new Java.Net.URL(App.NotificationData.LargeImageUrl).OpenStream())
+                        bit = BitmapFactory.DecodeStream(largeImageStream, null, options);
                 }
                 else
                 {

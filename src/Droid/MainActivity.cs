@@ -35,6 +35,7 @@ namespace PelteTo.Droid
         bool isUpdateNeeded;
         ICallbackManager callbackManager;
         string _token;
+        NetworkReceiver networkReceiver;
         public App _app;
         // Lazily creates the single App instance. The argument is ignored once an instance exists.
         public App GetAppInstance(bool isFromPushNotification)
@@ -74,7 +75,7 @@ namespace PelteTo.Droid
 
                 App.IsPaymentGatewayAppAvailable = IsAppInstalled("com.nets.netspay");
                 App.IsDBSPaymentGatewayAppAvailable = IsAppInstalled("com.dbs.dbspaylah");
-                var networkReceiver = new NetworkReceiver();
+                networkReceiver = new NetworkReceiver();
                 this.RegisterReceiver(networkReceiver, new Android.Content.IntentFilter("android.net.conn.CONNECTIVITY_CHANGE"));
                 if (Intent.Extras != null)
                 {
@@ -210,6 +211,7 @@ namespace PelteTo.Droid
             {
                 // An IllegalStateException thrown during base teardown is swallowed so that
                 // destroying the activity does not crash the process.
+                UnregisterReceiver(networkReceiver);
                 base.OnDestroy();
             }
             catch (Java.Lang.IllegalStateException)

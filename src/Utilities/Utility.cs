@@ -224,12 +224,12 @@ namespace PelteTo.Utilities
 
         public static void LogErrorDetails(Exception ex)
         {
-            FirebaseCrashlytics.Instance.Log(Java.Lang.Throwable.FromException(ex).ToString());
+            FirebaseCrashlytics.Instance.RecordException(Java.Lang.Throwable.FromException(ex));
         }
 
         /// <summary>
-        /// Builds LandingPageUrl/PushNotificationRedirect?appurl=&lt;Base64 device JSON&gt;
-        /// followed by either the raw deep-link query or pnType, returnUrl and multicastId.
+        /// Builds LandingPageUrl/PushNotificationRedirect?appurl=&lt;escaped Base64 device JSON&gt;
+        /// followed by either the raw deep-link query or pnType, the escaped returnUrl and multicastId.
         /// </summary>
         public static string CreateNavigationUrl(string pnType = "", string returnUrl = "",
             string multicastId = "", string deelinkParam = "")
@@ -244,7 +244,7 @@ namespace PelteTo.Utilities
                     Constants.LandingPageUrl,
                     Constants.PushNotificationRedirect,
                     "?appurl=",
-                    Convert.ToBase64String(Utility.getDeviceInfo()),
+                    WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())),
                     "&" + deelinkParam);
             }
             else
@@ -253,24 +253,23 @@ namespace PelteTo.Utilities
                 Constants.LandingPageUrl,
                 Constants.PushNotificationRedirect,
                 "?appurl=",
-                Convert.ToBase64String(Utility.getDeviceInfo()),
+                WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())),
                 "&" + Constants.PnType + "=" + pnType,
-                "&" + Constants.ReturnUrl + "=" + returnUrl,
+                "&" + Constants.ReturnUrl + "=" + WebUtility.UrlEncode(returnUrl),
                 "&" + Constants.MulticastId + "=" + multicastId);
             }
             return navigationUrl;
         }
 
         /// <summary>
-        /// Round-trips the date through culture-formatted text and an invariant-culture parse; if
-        /// the formats differ the parse can fail or swap day and month, and on failure the original
-        /// date is returned.
+        /// Round-trips the date through invariant-culture text, which drops the fractions of a
+        /// second; on failure the original date is returned.
         /// </summary>
         public static DateTime ConvertToLocaleDateTime(DateTime date)
         {
             try
             {
-                return DateTime.Parse(date.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                return DateTime.Parse(date.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -349,9 +348,7 @@ namespace PelteTo.Utilities
         public static void LogAddToCartEvent(string contentData, string contentID, string contentType, string currency, double price)
         {
             var bundle = new Bundle();
-            // The content description is stored under the viewed-content event name key, not a
-            // parameter key.
-            bundle.PutString(AppEventsConstants.EventNameViewedContent, contentData);
+            bundle.PutString(AppEventsConstants.EventParameterContent, contentData);
             bundle.PutString(AppEventsConstants.EventParameterContentId, contentID);
             bundle.PutString(AppEventsConstants.EventParameterContentType, contentType);
             bundle.PutString(AppEventsConstants.EventParameterCurrency, currency);
@@ -364,7 +361,7 @@ namespace PelteTo.Utilities
             string contentType, string numItems, string paymentInfo) 
         { 
             var bundle = new Bundle(); 
-            bundle.PutString(AppEventsConstants.EventNameViewedContent, contentData);
+            bundle.PutString(AppEventsConstants.EventParameterContent, contentData);
             bundle.PutString(AppEventsConstants.EventParameterContentId, contentID);
             bundle.PutString(AppEventsConstants.EventParameterContentType, contentType);
             bundle.PutString(AppEventsConstants.EventParameterNumItems, numItems);
@@ -378,10 +375,8 @@ namespace PelteTo.Utilities
 
         public static void LogCompleteRegistrationEvent(string registrationMethod) 
         { 
-            // This literal name is used as the bundle key holding the registration method.
-            string AppEventsEventNameCompletedRegistration = "fb_mobile_complete_registration"; 
             Bundle bundle = new Bundle(); 
-            bundle.PutString(AppEventsEventNameCompletedRegistration, registrationMethod);
+            bundle.PutString(AppEventsConstants.EventParameterRegistrationMethod, registrationMethod);
 
             AppEventsLogger logger = AppEventsLogger.NewLogger(Application.Context);
             logger.LogEvent(AppEventsConstants.EventNameCompletedRegistration, bundle);
@@ -391,7 +386,7 @@ namespace PelteTo.Utilities
             string currency, double price) 
         { 
             var bundle = new Bundle(); 
-            bundle.PutString(AppEventsConstants.EventNameViewedContent, contentData);
+            bundle.PutString(AppEventsConstants.EventParameterContent, contentData);
             bundle.PutString(AppEventsConstants.EventParameterContentId, contentID);
             bundle.PutString(AppEventsConstants.EventParameterContentType, contentType);
             bundle.PutString(AppEventsConstants.EventParameterCurrency, currency);
@@ -404,7 +399,7 @@ namespace PelteTo.Utilities
             int numItems, string paymentInfoAvailable, string currency, double totalPrice) 
         { 
             var bundle = new Bundle(); 
-            bundle.PutString(AppEventsConstants.EventNameViewedContent, contentData); 
+            bundle.PutString(AppEventsConstants.EventParameterContent, contentData); 
             bundle.PutString(AppEventsConstants.EventParameterContentId, contentID); 
             bundle.PutString(AppEventsConstants.EventParameterContentType, contentType); 
             // Item count is stored as an int here, while LogPurchaseEvent stores it as a string.

@@ -134,7 +134,7 @@ namespace PelteTo.Views
 				if (url.Contains(Constants.SignOutUrl))
 				{
 					byte[] encodedUrl = Utility.getDeviceInfo();
-					url = string.Format("{0}/{1}{2}", url, "?appurl=", Convert.ToBase64String(encodedUrl));
+					url = string.Format("{0}/{1}{2}", url, "?appurl=", System.Net.WebUtility.UrlEncode(Convert.ToBase64String(encodedUrl)));
 				}
 
 				mainPage.webVw.CallNativeMethod(string.Format("{0}{1}", Constants.LandingPageUrl, url));

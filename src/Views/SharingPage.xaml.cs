@@ -190,6 +190,7 @@ namespace PelteTo.Views
                     App.Notificationcount = notificationVal.Value.ToString();
                     Device.BeginInvokeOnMainThread(async () =>
                     {
+                        RootGrid.Children.Remove(menuGrid);
                         menuGrid = new MenuPage();
                         RootGrid.Children.Add(menuGrid);
                         Grid.SetRow(menuGrid, 0);
@@ -297,8 +298,7 @@ namespace PelteTo.Views
                         var pagestr = pageObj.Value.ToString();
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            var pageUri = new Uri(pagestr);
-                            if (IsWebLink(pageUri))
+                            if (Uri.TryCreate(pagestr, UriKind.Absolute, out Uri pageUri) && IsWebLink(pageUri))
                             {
                                 Device.OpenUri(pageUri);
                             }
@@ -763,7 +763,8 @@ namespace PelteTo.Views
                     {
                         CallSetDataInMenu();
                     }
-                    MenuIcon.GestureRecognizers.Add(tapGesture);
+                    if (!MenuIcon.GestureRecognizers.Contains(tapGesture))
+                        MenuIcon.GestureRecognizers.Add(tapGesture);
                 }
                 else if (flag.ToString() == "N")
                 {

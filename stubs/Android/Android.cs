@@ -254,6 +254,8 @@ namespace Android.Content
             return null;
         }
 
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Phone.Receivers.Remove(receiver);
+
         /// <summary>
         /// Starts what the intent names: this app's activity (by type, or by a scheme its intent
         /// filter declares), an app installed for the URI's scheme,

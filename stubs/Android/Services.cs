@@ -240,11 +240,13 @@ namespace Xamarin.Facebook.AppEvents
         public const string EventNameAddedToCart = "fb_mobile_add_to_cart";
         public const string EventNameCompletedRegistration = "fb_mobile_complete_registration";
         public const string EventNameInitiatedCheckout = "fb_mobile_initiated_checkout";
+        public const string EventParameterContent = "fb_content";
         public const string EventParameterContentId = "fb_content_id";
         public const string EventParameterContentType = "fb_content_type";
         public const string EventParameterCurrency = "fb_currency";
         public const string EventParameterNumItems = "fb_num_items";
         public const string EventParameterPaymentInfoAvailable = "fb_payment_info_available";
+        public const string EventParameterRegistrationMethod = "fb_registration_method";
     }
 
     public class AppEventsLogger : Java.Lang.Object

@@ -21,6 +21,7 @@ namespace PelteTo.Tests
             Assert.Contains("opened: https://www.restaurant-shop.example/terms (browser)", phone.Do(Page("OpenNewTab", "https://www.restaurant-shop.example/terms")));
             Assert.DoesNotContain(phone.Do(Page("OpenNewTab", "ftp://files.example/menu")), l => l.StartsWith("opened"));
             Assert.Contains("opened: http://www.restaurant-shop.example/menu.pdf (browser)", phone.Do(Page("Openpdf", "http://www.restaurant-shop.example/menu.pdf")));
+            Assert.DoesNotContain(phone.Do(Page("Openpdf", "menu.pdf")), l => l.StartsWith("opened"));
             Assert.Contains("opened: tel:+6561234567 (com.android.dialer)", phone.Do(Page("isPhoneNoClick", "+65 6123-4567")));
         }
 
@@ -49,15 +50,15 @@ namespace PelteTo.Tests
         {
             using var phone = new Phone();
             Assert.Contains("analytics: TrackOrderPlaced {Id=O1}", phone.Do(Page("OrderId", "O1")));
-            Assert.Contains("app event: purchase 12.5 SGD {fb_mobile_content_view=Zinger, fb_content_id=A1, fb_content_type=product, fb_num_items=2, fb_payment_info_available=1}",
+            Assert.Contains("app event: purchase 12.5 SGD {fb_content=Zinger, fb_content_id=A1, fb_content_type=product, fb_num_items=2, fb_payment_info_available=1}",
                 phone.Do(Purchase()));
             phone.Do("dialog Remind me Later");
-            Assert.Contains("app event: fb_mobile_complete_registration {fb_mobile_complete_registration=email}", phone.Do(Page("Complete_Registration", "email")));
+            Assert.Contains("app event: fb_mobile_complete_registration {fb_registration_method=email}", phone.Do(Page("Complete_Registration", "email")));
             var item = new { contentData = "Zinger", contentId = "A1", contentType = "product", currency = "SGD", Price = "6.5" };
-            Assert.Contains("app event: fb_mobile_add_to_cart 6.5 {fb_mobile_content_view=Zinger, fb_content_id=A1, fb_content_type=product, fb_currency=SGD}", phone.Do(Page("add_to_cart", Json(item))));
-            Assert.Contains("app event: fb_mobile_content_view 6.5 {fb_mobile_content_view=Zinger, fb_content_id=A1, fb_content_type=product, fb_currency=SGD}", phone.Do(Page("view_content", Json(item))));
+            Assert.Contains("app event: fb_mobile_add_to_cart 6.5 {fb_content=Zinger, fb_content_id=A1, fb_content_type=product, fb_currency=SGD}", phone.Do(Page("add_to_cart", Json(item))));
+            Assert.Contains("app event: fb_mobile_content_view 6.5 {fb_content=Zinger, fb_content_id=A1, fb_content_type=product, fb_currency=SGD}", phone.Do(Page("view_content", Json(item))));
             var checkout = new { contentData = "Zinger", contentId = "A1", contentType = "product", numItems = "2", paymentInfoAvailable = "1", currency = "SGD", totalPrice = "13" };
-            Assert.Contains("app event: fb_mobile_initiated_checkout 13 {fb_mobile_content_view=Zinger, fb_content_id=A1, fb_content_type=product, fb_num_items=2, fb_payment_info_available=1, fb_currency=SGD}",
+            Assert.Contains("app event: fb_mobile_initiated_checkout 13 {fb_content=Zinger, fb_content_id=A1, fb_content_type=product, fb_num_items=2, fb_payment_info_available=1, fb_currency=SGD}",
                 phone.Do(Page("Initiate_Checkout", Json(checkout))));
         }
 
@@ -65,7 +66,7 @@ namespace PelteTo.Tests
         public void UnknownCurrencyIsLoggedAndTheAppGoesOn()
         {
             using var phone = new Phone();
-            Assert.Contains("crashlytics log: IllegalArgumentException: Unsupported ISO 4217 currency code: XYZ", phone.Do(Purchase("XYZ")));
+            Assert.Contains("crashlytics exception: IllegalArgumentException: Unsupported ISO 4217 currency code: XYZ", phone.Do(Purchase("XYZ")));
             var screen = phone.Screen();
             Assert.Contains("web view", screen);
             Assert.DoesNotContain("dialog", screen);

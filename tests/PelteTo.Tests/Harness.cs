@@ -88,12 +88,13 @@ namespace PelteTo.Tests
         /// <summary>The data folders made for phones in the running test.</summary>
         public static readonly List<string> Created = new List<string>();
 
-        public Phone(string options = "", string dataDir = null, string timeZone = null)
+        public Phone(string options = "", string dataDir = null, string timeZone = null, string locale = null)
         {
             DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "pelteto-" + Guid.NewGuid().ToString("N"));
             if (dataDir == null) Created.Add(DataDir);
             var environment = new Dictionary<string, string> { ["PELTETO_SITE_URL"] = Site.Shared.Url };
             if (timeZone != null) environment["TZ"] = timeZone;
+            if (locale != null) environment["LC_ALL"] = locale;
             process = Site.Start("Device.dll", "--data \"" + DataDir + "\" " + options, environment);
             process.OutputDataReceived += (s, e) => { if (e.Data != null) output.Add(e.Data); else output.CompleteAdding(); };
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) output.Add("stderr: " + e.Data); };
@@ -148,14 +149,17 @@ namespace PelteTo.Tests
 {
     public static class Check
     {
-        /// <summary>The device JSON that a page address carries Base64-encoded in its appurl.</summary>
-        public static Newtonsoft.Json.Linq.JObject AppUrl(string line)
+        /// <summary>The query of a requested address, read as the site reads it.</summary>
+        public static System.Collections.Specialized.NameValueCollection Query(string line)
         {
-            var start = line.IndexOf("appurl=") + 7;
-            var end = line.IndexOfAny(new[] { '&', ' ' }, start);
-            var value = line.Substring(start, (end < 0 ? line.Length : end) - start);
-            return Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value)));
+            var start = line.IndexOf('?') + 1;
+            var end = line.IndexOf(' ', start);
+            return System.Web.HttpUtility.ParseQueryString(line.Substring(start, (end < 0 ? line.Length : end) - start));
         }
+
+        /// <summary>The device JSON that a page address carries Base64-encoded in its appurl.</summary>
+        public static Newtonsoft.Json.Linq.JObject AppUrl(string line) =>
+            Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Query(line)["appurl"])));
 
         public static SQLite.SQLiteConnection Db(Phone phone) =>
             new SQLite.SQLiteConnection(Path.Combine(phone.DataDir, "Documents", "SQLiteEx.db3"), true);

@@ -19,6 +19,7 @@ namespace PelteTo.Tests
             phone.Do("tap blackbg");
             Assert.DoesNotContain("label: MENU", phone.Screen());
 
+            Db(phone).Execute("UPDATE MenuList SET MenuItems = ?", "[]");
             phone.Do(Page("unreadNotificationCount", "3"));
             phone.Do(Slide);
             Assert.Contains("label: NOTIFICATIONS\n  image: bell\n  label: 3", phone.Screen());

@@ -1,9 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static PelteTo.Tests.Check;
 
 namespace PelteTo.Tests
 {
@@ -55,18 +57,23 @@ namespace PelteTo.Tests
                 var mark = Site.Shared.Mark;
                 phone.Do("notification 1");
                 var page = Site.Shared.Since(mark, l => l.Contains("/Notification?")).Single(l => l.Contains("/Notification?"));
-                Assert.Matches(@"GET /Notification\?appurl=[^&]+&pn_type=2&returnURL=/Deals&multicast_id=9 AuthorizationToken=$", page);
+                Assert.Matches(@"GET /Notification\?appurl=[^&]+&pn_type=2&returnURL=%2FDeals&multicast_id=9 AuthorizationToken=$", page);
                 Assert.DoesNotContain("tray 1", phone.Screen());
 
-                phone.Do(Deal);
+                phone.Do(Deal.Replace("/Deals", "/Deals?day=Mon&size=L"));
                 phone.Do("back");
                 phone.Do("back");
                 Assert.Contains("process ended", phone.Do("back"));
             }
             var before = Site.Shared.Mark;
-            using var again = new Phone("--notification 1", data);
+            // Started in a Persian locale: the device info's time is still now.
+            using var again = new Phone("--notification 1", data, locale: "fa_IR.UTF-8");
             Assert.Contains("analytics: OpenNotification {Id=1}", again.Started);
-            Assert.Contains(Site.Shared.Since(before, l => l.Contains("/Notification?")), l => l.Contains("/Notification?") && l.Contains("&pn_type=2&returnURL=/Deals&multicast_id=9 "));
+            var opened = Site.Shared.Since(before, l => l.Contains("/Notification?")).First(l => l.Contains("/Notification?"));
+            var query = Query(opened);
+            Assert.Equal(("2", "/Deals?day=Mon&size=L", "9"), (query["pn_type"], query["returnURL"], query["multicast_id"]));
+            var sent = DateTime.Parse((string)AppUrl(opened)["CurrentTimeStamp"], new CultureInfo("fa-IR"));
+            Assert.InRange(sent, DateTime.Now.AddMinutes(-5), DateTime.Now);
             Assert.Contains("web view " + Site.Shared.Url + "/Notification?", again.Screen());
         }
 
@@ -79,9 +86,12 @@ namespace PelteTo.Tests
                 Assert.EndsWith("web view tormenex-sg://promo/Deals", phone.Screen());
             }
             var mark = Site.Shared.Mark;
-            using var linked = new Phone("--uri https://tormenex.page.link/?pn_type=3&returnURL=/Menu --extra com.google.firebase.dynamiclinks.DYNAMIC_LINK_DATA=1");
+            // A Dzongkha time gives '+' in the Base64 device info, which must reach the site as sent.
+            using var linked = new Phone("--uri https://tormenex.page.link/?pn_type=3&returnURL=/Menu --extra com.google.firebase.dynamiclinks.DYNAMIC_LINK_DATA=1", locale: "dz_BT.UTF-8");
             Assert.Contains("Link is....https://tormenex.page.link/?pn_type=3&returnURL=/Menu", linked.Started);
-            Assert.Contains(Site.Shared.Since(mark, l => l.Contains("/Notification?")), l => l.Contains("/Notification?") && l.Contains("&pn_type=3&returnURL=/Menu "));
+            var page = Site.Shared.Since(mark, l => l.Contains("/Notification?")).First(l => l.Contains("/Notification?"));
+            Assert.Contains("&pn_type=3&returnURL=/Menu ", page);
+            Assert.Equal("Android", (string)AppUrl(page)["DeviceType"]);
         }
     }
 }

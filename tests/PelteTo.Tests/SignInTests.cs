@@ -49,6 +49,22 @@ namespace PelteTo.Tests
             Assert.Contains(phone.Do("answer accept"), l => l.StartsWith("opened: android.settings.APPLICATION_DETAILS_SETTINGS"));
         }
 
+        class Answers : Android.Webkit.GeolocationPermissions.ICallback
+        {
+            public readonly System.Collections.Generic.List<string> Allowed = new System.Collections.Generic.List<string>();
+            public void Invoke(string origin, bool allow, bool retain) { if (allow) Allowed.Add(origin); }
+        }
+
+        [Fact]
+        public void OnlyTheSitesOwnPagesGetTheLocation()
+        {
+            var answers = new Answers();
+            var client = new Droid.CustomRenderer.ChromeClient();
+            client.OnGeolocationPermissionsShowPrompt(Constants.LandingPageUrl + "/", answers);
+            client.OnGeolocationPermissionsShowPrompt("https://ads.example/", answers);
+            Assert.Equal(new[] { Constants.LandingPageUrl + "/" }, answers.Allowed);
+        }
+
         [Fact]
         public void GpsOffAsksToOpenLocationSettings()
         {

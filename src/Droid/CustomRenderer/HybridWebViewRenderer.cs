@@ -83,7 +83,7 @@ namespace PelteTo.Droid.CustomRenderer
                     webView.Settings.UseWideViewPort = true;
                     webView.Settings.SaveFormData = true;
                     webView.Settings.SetAppCacheEnabled(true);                    
-                    webView.Settings.SetAppCachePath("/data/data/" + Context.CacheDir.Path + "/cache");
+                    webView.Settings.SetAppCachePath(Context.CacheDir.Path);
                     webView.OverScrollMode = OverScrollMode.Never;
                     string newUserAgent = webView.Settings.UserAgentString;
                     if (newUserAgent.Contains("wv"))
@@ -197,7 +197,7 @@ namespace PelteTo.Droid.CustomRenderer
                 }
                 else if (eventType.ToString().Contains(Constants.PushNotification))
                 {
-                    var url = eventType.ToString().Split(',')[1];
+                    var url = eventType.ToString().Split(new[] { ',' }, 2)[1];
 
                     Dictionary<string, string> headers = new Dictionary<string, string>();
                     if (IsSiteUrl(url, Element?.Uri))
@@ -234,7 +234,7 @@ namespace PelteTo.Droid.CustomRenderer
             }
         }
 
-        private static bool IsSiteUrl(string url, string siteUrl)
+        internal static bool IsSiteUrl(string url, string siteUrl)
         {
             return System.Uri.TryCreate(url, UriKind.Absolute, out System.Uri target)
                 && System.Uri.TryCreate(siteUrl, UriKind.Absolute, out System.Uri site)
@@ -341,7 +341,8 @@ namespace PelteTo.Droid.CustomRenderer
     {
         public override void OnGeolocationPermissionsShowPrompt(string origin, GeolocationPermissions.ICallback callback)
         {
-            callback.Invoke(origin, true, false);
+            // Only the app's own site gets the location that the user allowed the app.
+            callback.Invoke(origin, HybridWebViewRenderer.IsSiteUrl(origin, Constants.LandingPageUrl), false);
         }
     }
 }

@@ -14,8 +14,8 @@ namespace PelteTo.Droid.Utility
 
             try
             {
-                Versions1 = Convert.ToDouble(context.PackageManager.GetPackageInfo("com.fennonex.tormenex", 0).VersionName);
-                App.AppVersion = Versions1.ToString();
+                Versions1 = Convert.ToDouble(context.PackageManager.GetPackageInfo("com.fennonex.tormenex", 0).VersionName, System.Globalization.CultureInfo.InvariantCulture);
+                App.AppVersion = Versions1.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 return false;
             }
             catch (Exception e)
