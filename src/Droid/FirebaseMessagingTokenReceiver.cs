@@ -91,7 +91,7 @@ namespace PelteTo.Droid
         void SendNotification()
         {
             var intent = new Intent(this, typeof(MainActivity));
-            Bitmap bitmap = null, bit = null;
+            Bitmap bitmap = null, largeBitmap = null;
             try
             {
                 if (!string.IsNullOrEmpty(App.NotificationData.ImageUrl))
@@ -101,12 +101,12 @@ namespace PelteTo.Droid
                     using (var imageStream = new Java.Net.URL(App.NotificationData.ImageUrl).OpenStream())
                         bitmap = BitmapFactory.DecodeStream(imageStream, null, options);
                     using (var largeImageStream = new Java.Net.URL(App.NotificationData.LargeImageUrl).OpenStream())
-                        bit = BitmapFactory.DecodeStream(largeImageStream, null, options);
+                        largeBitmap = BitmapFactory.DecodeStream(largeImageStream, null, options);
                 }
                 else
                 {
                     bitmap = null;
-                    bit = null;
+                    largeBitmap = null;
                 }
             }
             catch (Exception e)
@@ -159,9 +159,9 @@ namespace PelteTo.Droid
 
             RemoteViews remoteViews = new RemoteViews("com.fennonex.tormenex", Resource.Layout.custom_notification_layout);
 
-            if (bit != null)
+            if (largeBitmap != null)
             {
-                remoteViews.SetImageViewBitmap(Resource.Id.imageBanner, bit);
+                remoteViews.SetImageViewBitmap(Resource.Id.imageBanner, largeBitmap);
                 remoteViews.SetTextViewText(Resource.Id.title, App.NotificationData.Title);
                 remoteViews.SetTextViewText(Resource.Id.titleid, App.NotificationData.Title);
                 remoteViews.SetTextViewText(Resource.Id.contentid, App.NotificationData.MessageBody);
@@ -170,11 +170,11 @@ namespace PelteTo.Droid
             }
             else
             {
-                var bigdrawable = new NotificationCompat.BigTextStyle();
+                var bigTextStyle = new NotificationCompat.BigTextStyle();
 
-                bigdrawable.BigText(App.NotificationData.MessageBody);
+                bigTextStyle.BigText(App.NotificationData.MessageBody);
 
-                notificationBuilder.SetStyle(bigdrawable);
+                notificationBuilder.SetStyle(bigTextStyle);
             }
 
            

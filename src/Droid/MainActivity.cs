@@ -223,7 +223,7 @@ namespace PelteTo.Droid
             var isNotificationEnabled = NotificationsUtils.IsNotificationEnabled(this);
             Utilities.Utility.LogUserUnsubscribed(isNotificationEnabled);
         }
-        private void NavagiteToPlayStore()
+        private void NavigateToPlayStore()
         {
             try
             {
@@ -243,7 +243,7 @@ namespace PelteTo.Droid
                 // Only the exact string "Y" opens the store. Any other payload is ignored.
                 if (flag.ToString() == "Y")
                 {
-                    NavagiteToPlayStore();
+                    NavigateToPlayStore();
                 }
             });
             MessagingCenter.Subscribe<string>(this, "ShowRatingDialog", (flag) =>
@@ -259,14 +259,14 @@ namespace PelteTo.Droid
             var startTime = prefs.GetString("FirstLaunchDate", String.Empty);
             var timeDiff = 0L;
             // 15552000000 is 180 days × 86,400 seconds × 1,000, i.e. 180 days in milliseconds,
-            // matching the TotalMilliseconds value that GetTimeDiffInSeconds returns.
+            // matching the TotalMilliseconds value that GetTimeDiffInMilliseconds returns.
             var rating_after_6_months = System.Convert.ToInt64("15552000000");
             if (!string.IsNullOrEmpty(startTime))
             {
                 // The date is stored with DateTime.ToString and parsed back with the current
                 // culture. A change of device locale between the two could make parsing throw.
                 DateTime startDate = DateTime.Parse(startTime);
-                timeDiff = GetTimeDiffInSeconds(startDate);
+                timeDiff = GetTimeDiffInMilliseconds(startDate);
             }
             // The counter is 0 only on the first request. Later prompts come on every third
             // request (3, 6, 9…) or once 180 days have passed since the stored date. Each time,
@@ -296,7 +296,7 @@ namespace PelteTo.Droid
             // branch, so a single write covers both changes.
             editor.Commit();
         }
-        public long GetTimeDiffInSeconds(DateTime startTimer)
+        public long GetTimeDiffInMilliseconds(DateTime startTimer)
         {
             try
             {
@@ -304,8 +304,8 @@ namespace PelteTo.Droid
                 TimeSpan diffResult = endTimer - startTimer;
                 // Convert.ToInt64 rounds the fractional milliseconds. A start date in the future
                 // gives a negative value, which never reaches the 180-day threshold.
-                long seconds = System.Convert.ToInt64(diffResult.TotalMilliseconds);
-                return seconds;
+                long milliseconds = System.Convert.ToInt64(diffResult.TotalMilliseconds);
+                return milliseconds;
             }
             catch (Exception)
             {
@@ -383,12 +383,12 @@ namespace PelteTo.Droid
             // the JSON, and it attaches the token to the profile.
             _token = loginResult.AccessToken.Token;
             var graphRequest = GraphRequest.NewMeRequest(loginResult.AccessToken, this);
-            Bundle arg1 = new Bundle();
+            Bundle parameters = new Bundle();
 
             // Only these profile fields are asked for. Email may be absent when the user did not
             // share it, hence the Has checks in OnCompleted.
-            arg1.PutString("fields", "id, name, email, first_name, last_name");
-            graphRequest.Parameters = arg1;
+            parameters.PutString("fields", "id, name, email, first_name, last_name");
+            graphRequest.Parameters = parameters;
             graphRequest.ExecuteAsync();
         }
         public void OnCompleted(Org.Json.JSONObject @object, GraphResponse response)

@@ -137,7 +137,7 @@ namespace PelteTo.Utilities
         /// are collected for the dine-in list. Calling this twice would collect those children
         /// twice.
         /// </summary>
-        private StackLayout CreateMenuList(StackLayout dineInItemList , List<CategoryItem> categories, bool isDineIn)
+        private StackLayout CreateMenuList(StackLayout itemList, List<CategoryItem> categories, bool isDineIn)
         {
             foreach (var item in categories)
             {
@@ -152,7 +152,7 @@ namespace PelteTo.Utilities
 
                 // The BindingContext is how OnTapped and ClearOtherChildren get back the
                 // CategoryItem for this row.
-                StackLayout menutItem = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, BindingContext =  item };
+                StackLayout menuItem = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, BindingContext =  item };
                 
                 icon = new Image { Source = item.IconName, Margin = new Thickness(10, 10, -5, 10), HorizontalOptions = LayoutOptions.Start, WidthRequest = 40 };
                
@@ -244,18 +244,18 @@ namespace PelteTo.Utilities
 
 
 
-                menutItem.Children.Add(captionChildLayout);
+                menuItem.Children.Add(captionChildLayout);
                 // Each category row ends with the caption row and this divider, two children.
                 // ClearChild(…, true) keeps exactly these two when it collapses the row.
-                menutItem.Children.Add(new BoxView { Color = Color.FromHex("#e6e6e6"), HeightRequest = 1, Margin = new Thickness(8, 0, 12, 0) });
+                menuItem.Children.Add(new BoxView { Color = Color.FromHex("#e6e6e6"), HeightRequest = 1, Margin = new Thickness(8, 0, 12, 0) });
 
-                menutItem.GestureRecognizers.Add(tapGestureForCategory);
+                menuItem.GestureRecognizers.Add(tapGestureForCategory);
 
-                dineInItemList.Children.Add(menutItem);
+                itemList.Children.Add(menuItem);
 
             }
 
-            return dineInItemList;
+            return itemList;
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace PelteTo.Utilities
         {
             foreach (var item in categories)
             {
-                StackLayout menutItem = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, BindingContext = item };
+                StackLayout menuItem = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, BindingContext = item };
                 name = new Label { Text = item.Caption.ToUpper(), FontAttributes = (FontAttributes.Bold), TextColor = (Color.FromHex("#333333")), Margin = new Thickness(15, 10), FontFamily = SetFont(), FontSize = 22 };
 
                 if (item.ChildItems != null && item.ChildItems.Count > 0)
@@ -285,15 +285,15 @@ namespace PelteTo.Utilities
 
 
 
-                menutItem.Children.Add(captionChildLayout);
+                menuItem.Children.Add(captionChildLayout);
                 // The divider is still added second, so collapsing keeps the same two leading
                 // children as in delivery rows.
-                menutItem.GestureRecognizers.Add(tapGestureForCategoryDineIn);
-                menutItem.Children.Add(new BoxView { Color = Color.FromHex("#e6e6e6"), HeightRequest = 1, Margin = new Thickness(8, 0, 12, 0) });
+                menuItem.GestureRecognizers.Add(tapGestureForCategoryDineIn);
+                menuItem.Children.Add(new BoxView { Color = Color.FromHex("#e6e6e6"), HeightRequest = 1, Margin = new Thickness(8, 0, 12, 0) });
 
                
 
-                dineInItemList.Children.Add(menutItem);
+                dineInItemList.Children.Add(menuItem);
 
             }
 
@@ -342,7 +342,7 @@ namespace PelteTo.Utilities
                 foreach (var child in selectedCategory.ChildItems)
                 {
                 
-                    StackLayout menutItem = new StackLayout { BindingContext = child };
+                    StackLayout menuItem = new StackLayout { BindingContext = child };
                     child.IsSelected = false;
                     name = new Label { Text = child.Caption.ToUpper(), FontSize = 18, TextColor = (Color.FromHex("#333333")),  Margin = new Thickness(40, 15), FontAttributes = (FontAttributes.Bold), FontFamily= SetFont()};
 
@@ -360,10 +360,10 @@ namespace PelteTo.Utilities
                     captionChildLayout.Children.Add(name);
                     captionChildLayout.Children.Add(expand);
 
-                    menutItem.Children.Add(captionChildLayout);
-                    menutItem.GestureRecognizers.Add(tapGestureForMenu);
+                    menuItem.Children.Add(captionChildLayout);
+                    menuItem.GestureRecognizers.Add(tapGestureForMenu);
 
-                    selectedLayout.Children.Add(menutItem);
+                    selectedLayout.Children.Add(menuItem);
                 }
             }
 
@@ -417,7 +417,7 @@ namespace PelteTo.Utilities
                 foreach (var child in selectedCategory.ChildItems)
                 {
 
-                    StackLayout menutItem = new StackLayout { BindingContext = child };
+                    StackLayout menuItem = new StackLayout { BindingContext = child };
                     child.IsSelected = false;
                     name = new Label { Text = child.Caption.ToUpper(), FontSize = 18, TextColor = (Color.FromHex("#333333")), Margin = new Thickness(40, 15), FontFamily = SetFont(), FontAttributes = (FontAttributes.Bold) };
 
@@ -435,10 +435,10 @@ namespace PelteTo.Utilities
                     captionChildLayout.Children.Add(name);
                     captionChildLayout.Children.Add(expand);
 
-                    menutItem.Children.Add(captionChildLayout);
-                    menutItem.GestureRecognizers.Add(tapGestureForMenu);
+                    menuItem.Children.Add(captionChildLayout);
+                    menuItem.GestureRecognizers.Add(tapGestureForMenu);
 
-                    selectedLayout.Children.Add(menutItem);
+                    selectedLayout.Children.Add(menuItem);
                 }
             }
 

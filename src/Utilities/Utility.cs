@@ -57,10 +57,10 @@ namespace PelteTo.Utilities
         {
             AuthTokenPostRequest request = new AuthTokenPostRequest();
 
-            var aId = Android.Provider.Settings.Secure.GetString(
+            var androidId = Android.Provider.Settings.Secure.GetString(
                 Android.App.Application.Context.ContentResolver, 
                 Settings.Secure.AndroidId);
-            request.mobileDeviceId = aId;
+            request.mobileDeviceId = androidId;
             request.firebaseRegistrationId = token;
             return request;
         }
@@ -232,20 +232,20 @@ namespace PelteTo.Utilities
         /// followed by either the raw deep-link query or pnType, the escaped returnUrl and multicastId.
         /// </summary>
         public static string CreateNavigationUrl(string pnType = "", string returnUrl = "",
-            string multicastId = "", string deelinkParam = "")
+            string multicastId = "", string deepLinkParam = "")
         {
             string navigationUrl = string.Empty;
 
             // A deep-link parameter replaces the three push fields entirely and is appended as
             // given, so it must already be a key=value query fragment.
-            if (!string.IsNullOrWhiteSpace(deelinkParam))
+            if (!string.IsNullOrWhiteSpace(deepLinkParam))
             {
                 navigationUrl = string.Format("{0}/{1}{2}{3}{4}",
                     Constants.LandingPageUrl,
                     Constants.PushNotificationRedirect,
                     "?appurl=",
                     WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())),
-                    "&" + deelinkParam);
+                    "&" + deepLinkParam);
             }
             else
             {

@@ -24,10 +24,10 @@ namespace PelteTo.ViewModels
 
         private string getUrl()
         {
-            byte[] strDeviceInfo = Utility.getDeviceInfo();
+            byte[] deviceInfo = Utility.getDeviceInfo();
             // Device info bytes are Base64-encoded and escaped into the appurl query value;
             // App.LinkBaseUrl is overwritten as a side effect.
-            App.LinkBaseUrl = string.Format($"{Constants.LandingPageUrl}/{(Constants.NavigateToMobileApp + "?appurl=")}{ System.Net.WebUtility.UrlEncode(Convert.ToBase64String(strDeviceInfo)) }");
+            App.LinkBaseUrl = string.Format($"{Constants.LandingPageUrl}/{(Constants.NavigateToMobileApp + "?appurl=")}{ System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo)) }");
 
             return App.LinkBaseUrl;
         }

@@ -106,11 +106,11 @@ namespace PelteTo.Views
 			if (RootGrid.Children.Count == 4)
 			RootGrid.Children.RemoveAt(3);
 			
-			Grid stackLayout = creator.CreateMenu();
-			RootGrid.Children.Add(stackLayout);
+			Grid menuGrid = creator.CreateMenu();
+			RootGrid.Children.Add(menuGrid);
 
-			Grid.SetRow(stackLayout, 2);
-			Grid.SetColumn(stackLayout, 0);
+			Grid.SetRow(menuGrid, 2);
+			Grid.SetColumn(menuGrid, 0);
 
 			App.HasMenuCreated = true;
 			if(App.DeepLinkFromiOS != null && !App.DeepLinkFromiOS.Equals(""))
@@ -133,8 +133,8 @@ namespace PelteTo.Views
 			{
 				if (url.Contains(Constants.SignOutUrl))
 				{
-					byte[] encodedUrl = Utility.getDeviceInfo();
-					url = string.Format("{0}/{1}{2}", url, "?appurl=", System.Net.WebUtility.UrlEncode(Convert.ToBase64String(encodedUrl)));
+					byte[] deviceInfo = Utility.getDeviceInfo();
+					url = string.Format("{0}/{1}{2}", url, "?appurl=", System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo)));
 				}
 
 				mainPage.webVw.CallNativeMethod(string.Format("{0}{1}", Constants.LandingPageUrl, url));

@@ -78,10 +78,10 @@ namespace PelteTo.Views
             App.IsAppLoaded = true;
             hybridWebView.RegisterAction(async data =>
             {
-                JObject jsonString = JObject.Parse(data);
+                JObject jsonData = JObject.Parse(data);
                 if (data.Contains("addEventToPrimaryCalendar"))
                 {
-                    JProperty eventData = jsonString.Property("value");
+                    JProperty eventData = jsonData.Property("value");
 
                     JObject jsonEventData = null;
                     if (eventData != null)
@@ -159,14 +159,14 @@ namespace PelteTo.Views
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        JProperty authSign = jsonString.Property("value");
+                        JProperty authSign = jsonData.Property("value");
                         string authSignature = authSign.Value.ToString();
                         SaveToken(authSignature);
                     });
                 }
                 else if (data.Contains("signInName"))
                 {
-                    JProperty signInName = jsonString.Property("value");
+                    JProperty signInName = jsonData.Property("value");
                     var userName = signInName.Value.ToString();
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -176,8 +176,8 @@ namespace PelteTo.Views
                 }
                 else if (data.Contains("isHamburgerSliderClick"))
                 {
-                    JProperty hamburgerUrl = jsonString.Property("value");
-                    var isHamburgerClicked = hamburgerUrl.Value.ToString();
+                    JProperty hamburgerClick = jsonData.Property("value");
+                    var isHamburgerClicked = hamburgerClick.Value.ToString();
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -186,7 +186,7 @@ namespace PelteTo.Views
                 }
                 else if (data.Contains("unreadNotificationCount"))
                 {
-                    JProperty notificationVal = jsonString.Property("value");
+                    JProperty notificationVal = jsonData.Property("value");
                     App.Notificationcount = notificationVal.Value.ToString();
                     Device.BeginInvokeOnMainThread(async () =>
                     {
@@ -202,7 +202,7 @@ namespace PelteTo.Views
                 }
                 else if (data.Contains("MailToLinkClick"))
                 {
-                    JProperty mailUrl = jsonString.Property("value");
+                    JProperty mailUrl = jsonData.Property("value");
                     string url = mailUrl.Value.ToString();
                     string email = string.Empty;
                     if (url != null && url.ToLower().Contains(":"))
@@ -218,7 +218,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty tabUrl = jsonString.Property("value");
+                        JProperty tabUrl = jsonData.Property("value");
                         var address = tabUrl.Value.ToString();
                         var tabUri = new Uri(address);
 
@@ -239,7 +239,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty txnrefId = jsonString.Property("value");
+                        JProperty txnrefId = jsonData.Property("value");
                         if (txnrefId != null)
                         {
                             string url = "dbspaylah://com.dbs.paylah/?txnrefId=" + (txnrefId.Value.ToString());
@@ -258,7 +258,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty ECKflag = jsonString.Property("value");
+                        JProperty ECKflag = jsonData.Property("value");
                         if (ECKflag != null)
                         {
                             string url;
@@ -279,7 +279,7 @@ namespace PelteTo.Views
                 }
                 else if (data.Contains("QRData"))
                 {
-                    JProperty pageObj = jsonString.Property("value");
+                    JProperty pageObj = jsonData.Property("value");
                     if (pageObj != null)
                     {
                         var qrdata = pageObj.Value.ToString();
@@ -292,7 +292,7 @@ namespace PelteTo.Views
                 }
                 else if (data.Contains("Openpdf"))
                 {
-                    JProperty pageObj = jsonString.Property("value");
+                    JProperty pageObj = jsonData.Property("value");
                     if (pageObj != null)
                     {
                         var pagestr = pageObj.Value.ToString();
@@ -309,7 +309,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty phone = jsonString.Property("value");
+                        JProperty phone = jsonData.Property("value");
                         var phoneNumber = Utility.GetCorrectPhoneNumber(phone.Value.ToString());
 
                         Device.BeginInvokeOnMainThread(() =>
@@ -326,7 +326,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty orderID = jsonString.Property("value");
+                        JProperty orderID = jsonData.Property("value");
                         Utility.LogEvent("TrackOrderPlaced", orderID.Value.ToString());
                     }
                     catch (Exception ex)
@@ -338,7 +338,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty purchaseData = jsonString.Property("value");
+                        JProperty purchaseData = jsonData.Property("value");
 
                         JObject jsonPurchaseData = null;
                         if (purchaseData != null)
@@ -378,7 +378,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty registration = jsonString.Property("value");
+                        JProperty registration = jsonData.Property("value");
                         if (registration != null)
                         {
                             string customerType = registration.Value.ToString();
@@ -394,7 +394,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty atc_data = jsonString.Property("value");
+                        JProperty atc_data = jsonData.Property("value");
 
                         JObject json_atc_data = null;
                         if (atc_data != null)
@@ -428,12 +428,12 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty atc_data = jsonString.Property("value");
+                        JProperty vc_data = jsonData.Property("value");
 
                         JObject json_vc_data = null;
-                        if (atc_data != null)
+                        if (vc_data != null)
                         {
-                            string val = atc_data.Value.ToString();
+                            string val = vc_data.Value.ToString();
                             json_vc_data = JObject.Parse(val);
                         }
 
@@ -462,13 +462,13 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty atc_data = jsonString.Property("value");
+                        JProperty checkout_data = jsonData.Property("value");
 
-                        JObject json_vc_data = null;
-                        if (atc_data != null)
+                        JObject json_checkout_data = null;
+                        if (checkout_data != null)
                         {
-                            string val = atc_data.Value.ToString();
-                            json_vc_data = JObject.Parse(val);
+                            string val = checkout_data.Value.ToString();
+                            json_checkout_data = JObject.Parse(val);
                         }
 
                         string content_data = null;
@@ -480,15 +480,15 @@ namespace PelteTo.Views
 
                         Double totalPrice = 0;
 
-                        if (json_vc_data != null)
+                        if (json_checkout_data != null)
                         {
-                            content_data = json_vc_data.Property("contentData").Value.ToString();
-                            content_id = json_vc_data.Property("contentId").Value.ToString();
-                            content_type = json_vc_data.Property("contentType").Value.ToString();
-                            numItems = Convert.ToInt32(json_vc_data.Property("numItems").Value.ToString());
-                            paymentInfoAvailable = json_vc_data.Property("paymentInfoAvailable").Value.ToString();
-                            currency = json_vc_data.Property("currency").Value.ToString();
-                            totalPrice = Convert.ToDouble(json_vc_data.Property("totalPrice").Value.ToString());
+                            content_data = json_checkout_data.Property("contentData").Value.ToString();
+                            content_id = json_checkout_data.Property("contentId").Value.ToString();
+                            content_type = json_checkout_data.Property("contentType").Value.ToString();
+                            numItems = Convert.ToInt32(json_checkout_data.Property("numItems").Value.ToString());
+                            paymentInfoAvailable = json_checkout_data.Property("paymentInfoAvailable").Value.ToString();
+                            currency = json_checkout_data.Property("currency").Value.ToString();
+                            totalPrice = Convert.ToDouble(json_checkout_data.Property("totalPrice").Value.ToString());
                             Utility.LogInitiateCheckoutEvent(content_data, content_id, content_type, numItems, paymentInfoAvailable, currency, totalPrice);
                         }
                     }
@@ -501,7 +501,7 @@ namespace PelteTo.Views
                 {
                     try
                     {
-                        JProperty returnUrl = jsonString.Property("value");
+                        JProperty returnUrl = jsonData.Property("value");
                         if (returnUrl != null)
                         {
                             Console.WriteLine("-----------SigninWith FB Tag---------------");
@@ -782,7 +782,7 @@ namespace PelteTo.Views
                 }
             });
 
-            MessagingCenter.Subscribe<String>(this, "ShowWebView", (messgae) =>
+            MessagingCenter.Subscribe<String>(this, "ShowWebView", (message) =>
             {
                 if (!App.IsAppLoaded) return;
 

@@ -102,17 +102,17 @@ namespace PelteTo.DAL.SQLlite
         /// <summary>
         /// Same single-row pattern: the stored flag is updated under its own Id.
         /// </summary>
-        public void SaveNotificationPermission(NotificationPermission isAllowed)
+        public void SaveNotificationPermission(NotificationPermission permission)
         {
             var record = GetNotificationPermission();
             if (record != null && record.Count > 0)
             {
-                isAllowed.Id = record[0].Id;
-                dbConn.Update(isAllowed);
+                permission.Id = record[0].Id;
+                dbConn.Update(permission);
             }
             else
             {
-                dbConn.Insert(isAllowed);
+                dbConn.Insert(permission);
             }
         }
 

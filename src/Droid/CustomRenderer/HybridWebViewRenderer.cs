@@ -250,9 +250,9 @@ namespace PelteTo.Droid.CustomRenderer
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
-            UnsubcribeEvents();
+            UnsubscribeEvents();
         }
-        public void UnsubcribeEvents()
+        public void UnsubscribeEvents()
         {
             hybridV?.Dispose();
         }
