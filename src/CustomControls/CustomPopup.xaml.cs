@@ -62,7 +62,7 @@ BindableProperty.Create(propertyName: "NotificationText", returnType: typeof(str
             // Both casts use "as", so if the main page is not a NavigationPage or its current page
             // is not a SharingPage, this gives null and the next line throws; OK only works while
             // SharingPage is on top.
-            SharingPage sharingPage = (((((Xamarin.Forms.Application.Current.MainPage) as NavigationPage).CurrentPage)) as SharingPage);
+            SharingPage sharingPage = (Xamarin.Forms.Application.Current.MainPage as NavigationPage).CurrentPage as SharingPage;
             var hybridWebView = sharingPage.webVw;
             MainPageViewModel vm = sharingPage.BindingContext as MainPageViewModel;
             App.AuthToken = vm.GetUserAuthToken();

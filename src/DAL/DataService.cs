@@ -88,15 +88,6 @@ namespace PelteTo.DAL
 
                     try
                     {
-                        // This request message is built but never sent; PostAsync below sends the
-                        // content directly.
-                        HttpRequestMessage request = new HttpRequestMessage
-                        {
-                            RequestUri = uriValue,
-                            Content = content,
-                            Method = HttpMethod.Post
-                        };
-
                         HttpResponseMessage response = await http.PostAsync(uriValue, content);
 
                         if (!response.IsSuccessStatusCode)

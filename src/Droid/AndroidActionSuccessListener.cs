@@ -13,9 +13,8 @@ namespace PelteTo.Droid
         public void OnSuccess(Java.Lang.Object result)
         {
             Android.Net.Uri deepLink = null;
-            if (result is PendingDynamicLinkData)
+            if (result is PendingDynamicLinkData resultValue)
             {
-                var resultValue = result as PendingDynamicLinkData;
                 deepLink = resultValue.Link;
                 Console.WriteLine("Link is...." + deepLink);
             }

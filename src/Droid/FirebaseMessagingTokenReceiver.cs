@@ -28,7 +28,7 @@ namespace PelteTo.Droid
 
         public override void OnNewToken(string token)
         {
-            var MyTask = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 await SendRegistrationToServer(token);
             });

@@ -127,7 +127,7 @@ namespace PelteTo.Droid
                 LoadApplication(_app);
                 // On API 21 and above, the translucent status bar is switched off so the window
                 // draws its own system-bar background.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
                     Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
@@ -141,7 +141,7 @@ namespace PelteTo.Droid
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine(e.StackTrace.ToString());
+                    Console.WriteLine(e.StackTrace);
                 }
             }
             catch (Exception e)
@@ -200,7 +200,7 @@ namespace PelteTo.Droid
 
             // The notification permission exists only from API 33. Below that, the method returns
             // before asking.
-            if ((int)Build.VERSION.SdkInt < 33)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
                 return;
             if (this.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) != Permission.Granted)
                 this.RequestPermissions(permissions, 0);
@@ -260,7 +260,7 @@ namespace PelteTo.Droid
             var timeDiff = 0L;
             // 15552000000 is 180 days × 86,400 seconds × 1,000, i.e. 180 days in milliseconds,
             // matching the TotalMilliseconds value that GetTimeDiffInMilliseconds returns.
-            var rating_after_6_months = System.Convert.ToInt64("15552000000");
+            var rating_after_6_months = 15552000000L;
             if (!string.IsNullOrEmpty(startTime))
             {
                 // The date is stored with DateTime.ToString and parsed back with the current
@@ -336,7 +336,7 @@ namespace PelteTo.Droid
                 alert.Dismiss();
             };
             alert.SetView(appRateDialog);
-            alert.SetButton((string)"Remind me Later", (s, ev) =>
+            alert.SetButton("Remind me Later", (s, ev) =>
             {
                 return;
             });
@@ -353,7 +353,7 @@ namespace PelteTo.Droid
             {
                 // GetPackageInfo throws NameNotFoundException for a missing package. Any other
                 // exception is not caught here.
-                PackageInfo pi = pm.GetPackageInfo(packageName, PackageInfoFlags.MetaData);
+                pm.GetPackageInfo(packageName, PackageInfoFlags.MetaData);
                 installed = true;
             }
             catch (PackageManager.NameNotFoundException)
@@ -394,23 +394,22 @@ namespace PelteTo.Droid
         public void OnCompleted(Org.Json.JSONObject @object, GraphResponse response)
         {
             Console.WriteLine("OnCompleted");
-            var resObject = @object;
             var id = string.Empty; var email = string.Empty; var firstName = string.Empty; var lastName = string.Empty;
             if (@object.Has("id"))
             {
-                id = getValueForKey(resObject, "id");
+                id = getValueForKey(@object, "id");
             }
             if (@object.Has("email"))
             {
-                email = getValueForKey(resObject, "email");
+                email = getValueForKey(@object, "email");
             }
             if (@object.Has("first_name"))
             {
-                firstName = getValueForKey(resObject, "first_name");
+                firstName = getValueForKey(@object, "first_name");
             }
             if (@object.Has("last_name"))
             {
-                lastName = getValueForKey(resObject, "last_name");
+                lastName = getValueForKey(@object, "last_name");
             }
             var userProfile = new UserProfile()
             {
@@ -444,7 +443,7 @@ namespace PelteTo.Droid
                 }
                 catch (Org.Json.JSONException e)
                 {
-                    Console.WriteLine(e.StackTrace.ToString());
+                    Console.WriteLine(e.StackTrace);
                     return null;
                 }
             }

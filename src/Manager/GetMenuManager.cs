@@ -86,14 +86,9 @@ namespace PelteTo.Manager
         /// </summary>
         public async Task<string> GetDataFromService()
         {
-            string strData = string.Empty;
-
             try
             {
-                string content = await _dataService.GetAsync(new Uri(Constants.ServiceBaseUrl));
-                strData = content;
-
-                return strData;
+                return await _dataService.GetAsync(new Uri(Constants.ServiceBaseUrl));
             }
             catch (Exception ex)
             {
@@ -115,7 +110,7 @@ namespace PelteTo.Manager
                 var tokenAsByteArray = Encoding.UTF8.GetBytes(jsonString);
                 var requestToken = Convert.ToBase64String(tokenAsByteArray);
                 var bodyContent = JsonConvert.SerializeObject(requestToken);
-               var response = await _dataService.PostAsync(new Uri(Constants.AuthTokenPostUrl),
+                await _dataService.PostAsync(new Uri(Constants.AuthTokenPostUrl),
                     new StringContent(bodyContent, Encoding.UTF8, "application/json"));
             }
             catch (Exception ex)

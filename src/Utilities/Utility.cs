@@ -140,7 +140,7 @@ namespace PelteTo.Utilities
             {
                 // API 21 added the asynchronous RemoveAllCookies; older releases only have the
                 // synchronous RemoveAllCookie.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     cookieManager.RemoveAllCookies(null);
                 }

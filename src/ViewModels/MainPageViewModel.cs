@@ -27,7 +27,7 @@ namespace PelteTo.ViewModels
             byte[] deviceInfo = Utility.getDeviceInfo();
             // Device info bytes are Base64-encoded and escaped into the appurl query value;
             // App.LinkBaseUrl is overwritten as a side effect.
-            App.LinkBaseUrl = string.Format($"{Constants.LandingPageUrl}/{(Constants.NavigateToMobileApp + "?appurl=")}{ System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo)) }");
+            App.LinkBaseUrl = $"{Constants.LandingPageUrl}/{Constants.NavigateToMobileApp}?appurl={System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo))}";
 
             return App.LinkBaseUrl;
         }
@@ -128,8 +128,7 @@ namespace PelteTo.ViewModels
 
         public async Task<string> GetDataFromService()
         {
-            string Data = await DependencyProvider.Instance.GetMenuManager.GetDataFromService();
-            return Data;
+            return await DependencyProvider.Instance.GetMenuManager.GetDataFromService();
         }
 
         /// <summary>

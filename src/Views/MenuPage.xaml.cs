@@ -79,8 +79,6 @@ namespace PelteTo.Views
 
 		void OnSignInTapped(object sender, EventArgs e)
 		{
-			SharingPage mainPage = (Application.Current.MainPage as NavigationPage).CurrentPage as SharingPage;
-
 			if (App.IsAuth)
 			{
 				CallWebViewNativeMethod(Constants.MyAccountUrl);

@@ -109,8 +109,7 @@ namespace PelteTo.Views
 
                         JProperty startDatestr = jsonEventData.Property("startDate");
                         String currentStartDate = startDatestr.Value.ToString();
-                        DateTime tempStartDate = DateTime.SpecifyKind(DateTime.Parse(currentStartDate), DateTimeKind.Utc);
-                        startDate = tempStartDate.ToLocalTime();
+                        startDate = DateTime.SpecifyKind(DateTime.Parse(currentStartDate), DateTimeKind.Utc).ToLocalTime();
 
                         JProperty endDatestr = jsonEventData.Property("endDate");
                         String currentEndDate = endDatestr.Value.ToString();

@@ -35,7 +35,7 @@ namespace Android
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { KitkatWatch = 20, Lollipop = 21, M = 23, O = 26 }
+    public enum BuildVersionCodes { KitkatWatch = 20, Lollipop = 21, M = 23, O = 26, Tiramisu = 33 }
 
     public static class Build
     {

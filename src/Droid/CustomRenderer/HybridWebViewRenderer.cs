@@ -110,8 +110,7 @@ namespace PelteTo.Droid.CustomRenderer
                 if (e.OldElement != null)
                 {
                     Control.RemoveJavascriptInterface("jsBridge");
-                    var hybridWebView = e.OldElement as PelteTo.CustomControls.HybridWebView;
-                    hybridWebView.Cleanup();
+                    e.OldElement.Cleanup();
                 }
 
                 if (e.NewElement != null)
@@ -217,7 +216,7 @@ namespace PelteTo.Droid.CustomRenderer
                         {
                             if (!string.IsNullOrEmpty(Constants.FBProfile))
                             {
-                                var x = await DependencyProvider.Instance.GetMenuManager.LoginWithFB(Constants.FBProfile);
+                                await DependencyProvider.Instance.GetMenuManager.LoginWithFB(Constants.FBProfile);
                             }
                         }
                         catch (Exception e)

@@ -10,7 +10,7 @@ namespace PelteTo.Droid.Utility
     {
         public bool isVersionBelowAndroidM()
         {
-            return (int)Build.VERSION.SdkInt < 23;
+            return Build.VERSION.SdkInt < BuildVersionCodes.M;
         }
     }
 }

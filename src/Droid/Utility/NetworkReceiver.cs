@@ -12,7 +12,7 @@ namespace PelteTo.Droid.Utility
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            bool isOnline = Connectivity.CheckConnectivity();
+            Connectivity.CheckConnectivity();
         }     
 
     }
