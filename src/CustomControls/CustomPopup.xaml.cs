@@ -69,7 +69,7 @@ BindableProperty.Create(propertyName: "NotificationText", returnType: typeof(str
             // The outer string.Format gets no arguments, so a '{' or '}' in the inner result
             // throws a FormatException. Device info is Base64 encoded and escaped into the appurl
             // parameter, and type and escaped return address are read from App.NotificationData.
-            string PushDeepLink = string.Format(string.Format("{0}/{1}{2}{3}{4}{5}", Constants.LandingPageUrl, Constants.PushNotificationRedirect, "?appurl=", System.Net.WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())), "&" + Constants.PnType + "=" + App.NotificationData.Type, "&" + Constants.ReturnUrl + "=" + System.Net.WebUtility.UrlEncode(App.NotificationData.ReturnUrl)));
+            string PushDeepLink = string.Format(string.Format("{0}/{1}{2}{3}{4}{5}", Constants.LandingPageUrl, Constants.PushNotificationRedirect, "?appurl=", Utility.GetAppUrlValue(), "&" + Constants.PnType + "=" + App.NotificationData.Type, "&" + Constants.ReturnUrl + "=" + System.Net.WebUtility.UrlEncode(App.NotificationData.ReturnUrl)));
             // The web view receives one comma-separated string of the PushNotification constant
             // followed by the deep link.
             hybridWebView.CallNativeMethod(string.Format("{0},{1}", Constants.PushNotification, PushDeepLink));

@@ -53,6 +53,15 @@ namespace PelteTo.Utilities
             return finalJSON;
         }
 
+        /// <summary>
+        /// The device info as the appurl query value of a landing-page link: Base64, then escaped,
+        /// since Base64 may hold '+', '/' and '='.
+        /// </summary>
+        public static string GetAppUrlValue()
+        {
+            return WebUtility.UrlEncode(Convert.ToBase64String(getDeviceInfo()));
+        }
+
         public static AuthTokenPostRequest GetAuthtokenPostRequest(string token)
         {
             AuthTokenPostRequest request = new AuthTokenPostRequest();
@@ -244,7 +253,7 @@ namespace PelteTo.Utilities
                     Constants.LandingPageUrl,
                     Constants.PushNotificationRedirect,
                     "?appurl=",
-                    WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())),
+                    GetAppUrlValue(),
                     "&" + deepLinkParam);
             }
             else
@@ -253,7 +262,7 @@ namespace PelteTo.Utilities
                 Constants.LandingPageUrl,
                 Constants.PushNotificationRedirect,
                 "?appurl=",
-                WebUtility.UrlEncode(Convert.ToBase64String(Utility.getDeviceInfo())),
+                GetAppUrlValue(),
                 "&" + Constants.PnType + "=" + pnType,
                 "&" + Constants.ReturnUrl + "=" + WebUtility.UrlEncode(returnUrl),
                 "&" + Constants.MulticastId + "=" + multicastId);

@@ -24,10 +24,8 @@ namespace PelteTo.ViewModels
 
         private string getUrl()
         {
-            byte[] deviceInfo = Utility.getDeviceInfo();
-            // Device info bytes are Base64-encoded and escaped into the appurl query value;
             // App.LinkBaseUrl is overwritten as a side effect.
-            App.LinkBaseUrl = $"{Constants.LandingPageUrl}/{Constants.NavigateToMobileApp}?appurl={System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo))}";
+            App.LinkBaseUrl = $"{Constants.LandingPageUrl}/{Constants.NavigateToMobileApp}?appurl={Utility.GetAppUrlValue()}";
 
             return App.LinkBaseUrl;
         }

@@ -131,8 +131,7 @@ namespace PelteTo.Views
 			{
 				if (url.Contains(Constants.SignOutUrl))
 				{
-					byte[] deviceInfo = Utility.getDeviceInfo();
-					url = string.Format("{0}/{1}{2}", url, "?appurl=", System.Net.WebUtility.UrlEncode(Convert.ToBase64String(deviceInfo)));
+					url = string.Format("{0}/{1}{2}", url, "?appurl=", Utility.GetAppUrlValue());
 				}
 
 				mainPage.webVw.CallNativeMethod(string.Format("{0}{1}", Constants.LandingPageUrl, url));
